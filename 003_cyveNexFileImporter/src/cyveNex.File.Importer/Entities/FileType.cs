@@ -1,0 +1,12 @@
+using System;
+
+namespace cyveNex.Entities
+{
+    [Serializable]
+    public enum FileType
+    {
+        Information,
+        Ticketing,
+        Void
+    }
+}

@@ -1,0 +1,10 @@
+namespace cyveNex.Settings
+{
+    public enum ItemType
+    {
+        Business,
+        Mobile,
+        Home,
+        Email
+    }
+}
