@@ -7,6 +7,12 @@ namespace cyveNex.Entities
     {
         Information,
         Ticketing,
-        Void
+        Void,
+        Itinerary,
+        Air,
+        Export,
+        Normal,
+        Reporting,
+        FoodForThought
     }
 }

@@ -63,7 +63,7 @@ namespace cyveNex.Travelport
                     {
                         switch (config.ItemType)
                         {
-                            case ItemType.Phone:
+                            case ItemType.Business:
                                 pax.PaxData.BusinessPhone.Add(value);
                                 break;
                             case ItemType.Mobile:
@@ -83,7 +83,7 @@ namespace cyveNex.Travelport
                         {
                             switch (config.ItemType)
                             {
-                                case ItemType.Phone:
+                                case ItemType.Business:
                                     p.PaxData.BusinessPhone.Add(value);
                                     break;
                                 case ItemType.Mobile:
