@@ -42,6 +42,7 @@ namespace cyveNex.Amadeus
 
 			for (var i = 4; i <= FileData.Count - 1; i++)
 			{
+				Counter = i;
 				if (FileData[i].ToString(CultureInfo.InvariantCulture).Equals(ApplicationConfiguration.Directories.ExportTag,
 					StringComparison.InvariantCulture))
 				{
