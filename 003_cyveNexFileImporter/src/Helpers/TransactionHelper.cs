@@ -19,6 +19,9 @@ namespace cyveNex.Helpers {
                         var task = Task.Factory.StartNew(() =>
                         {
                             ProcessSegment(segment, transaction.DoLocationLookup, transaction.DoConvert2Utc);
+                            foreach (var plugin in ApplicationConfiguration.SegmentPlugins) {
+                                plugin.Process(transaction, bkngFile, segment, null);
+                            }
                         });
                         tasks.Add(task);
                     }

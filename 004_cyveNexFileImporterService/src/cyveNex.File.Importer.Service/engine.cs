@@ -67,6 +67,10 @@ namespace cyveNex.File.Importer
                                 trans.BookingFiles.Count));
 
                             await transHelper.ProcessSegments(trans);
+                            foreach (var plugin in Settings.ApplicationConfiguration.TransactionPlugins)
+                            {
+                                plugin.Process(trans, fileInfo);
+                            }
                             var transJson = JsonConvert.SerializeObject(trans);
 
                             System.IO.File.WriteAllText(System.IO.Path.Combine(jsonDir, fileInfo.Name + ".json"), transJson);
@@ -228,7 +232,7 @@ namespace cyveNex.File.Importer
                     }
                 }
                 fileName = AddFilePrefix(fileInfo.Name);
-                fileName = GetUniqueFileName(System.IO.Path.Combine(targetLocation, fileName));
+                fileName = System.IO.Path.GetFileName(GetUniqueFileName(System.IO.Path.Combine(targetLocation, fileName)));
 
                 Service.Logger.Info(fileInfo.Name + " moving to " + System.IO.Path.Combine(targetLocation, fileName));
                 System.IO.File.Move(System.IO.Path.Combine(Settings.ApplicationConfiguration.Directories.FileLocation, fileInfo.Name),
@@ -240,8 +244,8 @@ namespace cyveNex.File.Importer
                 try
                 {
                     var fileName = AddFilePrefix(fileInfo.Name);
-                    fileName = GetUniqueFileName(System.IO.Path.Combine(Settings.ApplicationConfiguration.Directories.ErrorLocation,
-                        fileName));
+                    fileName = System.IO.Path.GetFileName(GetUniqueFileName(System.IO.Path.Combine(Settings.ApplicationConfiguration.Directories.ErrorLocation,
+                        fileName)));
                     Service.Logger.Warn(string.Format(CultureInfo.InvariantCulture, "{0} moving to {1}\\{2}", fileInfo.Name, Settings.ApplicationConfiguration.Directories.ErrorLocation, fileName));
                     System.IO.File.Move(System.IO.Path.Combine(Settings.ApplicationConfiguration.Directories.FileLocation, fileInfo.FullName),
                         System.IO.Path.Combine(Settings.ApplicationConfiguration.Directories.ErrorLocation, fileName));
