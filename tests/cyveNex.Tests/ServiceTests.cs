@@ -3,8 +3,6 @@ using System.Collections.Generic;
 using System.Diagnostics;
 using System.IO;
 using System.Linq;
-using System.Net;
-using System.Net.Sockets;
 using System.Text;
 using cyveNex.File.Importer;
 using cyveNex.Settings;
@@ -176,44 +174,17 @@ namespace ImporterTests
         public void SendFilesPostsAndDeletesAcceptedFilesAndStopsAtARefusal()
         {
             var dir = TestFiles.NewFolder();
-            var tcp = new TcpListener(IPAddress.Loopback, 0);
-            tcp.Start();
-            var port = ((IPEndPoint)tcp.LocalEndpoint).Port;
-            tcp.Stop();
-            var url = "http://127.0.0.1:" + port + "/queue/";
-            var service = LoadIn(dir, sections: "[queue]\nUrl = " + url + "\nUser = user\nPwd = secret");
-            var jsonDir = Path.Combine(dir, "json");
-            Directory.CreateDirectory(jsonDir);
             var received = new List<string>();
             var status = 200;
-            using (var listener = new HttpListener())
+            using (var http = new TestHttp((request, body) =>
             {
-                listener.Prefixes.Add(url);
-                listener.Start();
-                listener.BeginGetContext(Answer, null);
-                void Answer(IAsyncResult result)
-                {
-                    HttpListenerContext context;
-                    try
-                    {
-                        context = listener.EndGetContext(result);
-                    }
-                    catch (Exception)
-                    {
-                        return;
-                    }
-                    using (var reader = new StreamReader(context.Request.InputStream))
-                    {
-                        lock (received)
-                        {
-                            received.Add(context.Request.Headers["Authorization"] + "|" + context.Request.Headers["X-FileName"] + "|" + reader.ReadToEnd());
-                        }
-                    }
-                    context.Response.StatusCode = status;
-                    context.Response.Close();
-                    listener.BeginGetContext(Answer, null);
-                }
-
+                received.Add(request.Headers["Authorization"] + "|" + request.Headers["X-FileName"] + "|" + body);
+                return Tuple.Create(status, "");
+            }))
+            {
+                var service = LoadIn(dir, sections: "[queue]\nUrl = " + http.Url + "queue\nUser = user\nPwd = secret");
+                var jsonDir = Path.Combine(dir, "json");
+                Directory.CreateDirectory(jsonDir);
                 var accepted = Path.Combine(jsonDir, "a.json");
                 System.IO.File.WriteAllText(accepted, "{\"a\":1}");
                 service.SendFiles();
