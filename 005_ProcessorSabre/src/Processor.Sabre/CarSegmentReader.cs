@@ -113,7 +113,7 @@ namespace cyveNex.Sabre
                             break;
 
                         case "DO":
-                            s.EndLocation.LocationCode = variableParse[1];
+                            s.EndLocation = new Location() { LocationCode = variableParse[1] };
                             break;
 
                         default:
