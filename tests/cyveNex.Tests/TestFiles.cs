@@ -2,6 +2,8 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Threading;
+using cyveNex.Entities;
+using cyveNex.Settings;
 
 namespace ImporterTests
 {
@@ -42,6 +44,16 @@ namespace ImporterTests
                 "I-001;01SMITH/JOHN MR;;APE-JOHN@EXAMPLE.COM/M-447700900123;;",
             }.Concat(body).Concat(new[] { "END" }));
             return path;
+        }
+
+        // The settings.ini that ships with the service, copied beside the tests.
+        public static string Shipped => Path.Combine(AppDomain.CurrentDomain.BaseDirectory, "settings.ini");
+
+        // Loads the settings as the service does and imports the file through the importer of the GDS type.
+        public static Transaction Import(string settings, string gds, string file)
+        {
+            ApplicationConfiguration.LoadConfig(settings, gds);
+            return new cyveNex.FileImporter().Instance.ImportFile(new FileInfo(file));
         }
 
         public static bool WaitFor(Func<bool> condition, int seconds = 30)
