@@ -146,6 +146,21 @@ namespace ImporterTests
         }
 
         [Fact]
+        public void AFileThatCannotBeMovedGoesToTheErrorLocation()
+        {
+            var dir = TestFiles.NewFolder();
+            var service = LoadIn(dir);
+            Directory.Delete(Path.Combine(dir, "processed"));
+            System.IO.File.WriteAllText(Path.Combine(dir, "processed"), "not a folder");
+            Directory.CreateDirectory(Path.Combine(dir, "error"));
+            TestFiles.Amadeus(Path.Combine(dir, "in"), "stuck.txt", "IM");
+            service.ServiceProcess();
+
+            Assert.True(System.IO.File.Exists(Path.Combine(dir, "error", "stuck.txt")));
+            Assert.False(System.IO.File.Exists(Path.Combine(dir, "in", "stuck.txt")));
+        }
+
+        [Fact]
         public void VoidExportAndCopyLocations()
         {
             var dir = TestFiles.NewFolder();
