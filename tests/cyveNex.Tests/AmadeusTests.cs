@@ -122,11 +122,7 @@ namespace ImporterTests
         public void VoidAndTicketingFilesKeepOnlyTheHeader()
         {
             var dir = TestFiles.NewFolder();
-            var voidFile = TestFiles.Amadeus(dir, "void.txt", "IM", TestFiles.AirLine);
-            var lines = File.ReadAllLines(voidFile);
-            lines[1] = "AMD 0100000001VOID;1/1";
-            File.WriteAllLines(voidFile, lines);
-            var voided = TestFiles.Import(TestFiles.Shipped, "1A", voidFile);
+            var voided = TestFiles.Import(TestFiles.Shipped, "1A", TestFiles.AmadeusVoid(dir, "void.txt", TestFiles.AirLine));
             Assert.Equal(FileType.Void, voided.FileType);
             Assert.Empty(voided.BookingFiles[0].Segments);
 

@@ -171,10 +171,7 @@ namespace ImporterTests
             {
                 Directory.CreateDirectory(Path.Combine(dir, folder));
             }
-            var voidFile = TestFiles.Amadeus(Path.Combine(dir, "in"), "void.txt", "IM");
-            var lines = System.IO.File.ReadAllLines(voidFile);
-            lines[1] = "AMD 0100000001VOID;1/1";
-            System.IO.File.WriteAllLines(voidFile, lines);
+            TestFiles.AmadeusVoid(Path.Combine(dir, "in"), "void.txt");
             TestFiles.Amadeus(Path.Combine(dir, "in"), "ticket.txt", "IM", "B-TTP/RT");
             service.ServiceProcess();
 

@@ -56,6 +56,16 @@ namespace ImporterTests
             return new cyveNex.FileImporter().Instance.ImportFile(new FileInfo(file));
         }
 
+        // The same file, voided: its second line carries VOID.
+        public static string AmadeusVoid(string dir, string name, params string[] body)
+        {
+            var path = Amadeus(dir, name, "IM", body);
+            var lines = System.IO.File.ReadAllLines(path);
+            lines[1] = "AMD 0100000001VOID;1/1";
+            System.IO.File.WriteAllLines(path, lines);
+            return path;
+        }
+
         public static bool WaitFor(Func<bool> condition, int seconds = 30)
         {
             var until = DateTime.Now.AddSeconds(seconds);
