@@ -36,7 +36,7 @@ namespace ImporterTests
                 "<ImmediateDetail OrderItemRef=\"WXRL-4\"><Account ExternalRef=\"CLIENT9\" /><PassengerGroup /></ImmediateDetail></Transaction>");
 
             Assert.Equal(FileType.Reporting, transaction.FileType);
-            Assert.Equal(new[] { "WXRL-1", "WXRL-2" }, transaction.BookingFiles.Select(b => b.FileData.Locator));
+            Assert.Equal(new[] { "WXRL-1", "WXRL-2", "WXRL-4" }, transaction.BookingFiles.Select(b => b.FileData.Locator));
             var bf = transaction.BookingFiles[0];
             Assert.Equal(new[] { "EV", "EVWXRL-1", "CLIENT9", "42", "EV-AG7", "3.1" },
                 new[] { bf.FileData.GDS, bf.FileData.FileReference, bf.FileData.ClientCode, bf.FileData.Version, bf.FileData.AgencyOfficeId, bf.FileData.Attrs.SchemaVersion });

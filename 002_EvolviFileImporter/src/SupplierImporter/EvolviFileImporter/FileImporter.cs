@@ -111,7 +111,7 @@ namespace cyveNex.Evolvi
                     //We do not process them, but we need to ignore them, otherwise the data will go into the rows and the corresponding segments would save a second time.
                     if (immDetailNode.Attributes.GetNamedItem("TransactionType") != null && immDetailNode.Attributes.GetNamedItem("TransactionType").Value == "PreIssue")
                     {
-                        return ImportTransaction;
+                        continue;
                     }
                 }
 
