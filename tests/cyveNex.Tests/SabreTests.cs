@@ -41,7 +41,7 @@ namespace ImporterTests
                 Pax("02", "SMITH/JANE MRS"),
                 Air("01", "LHR", "JFK", "15JAN", "1030", "1345", "0"),
                 "M3023 1HK15JANHHLHI 01 NYC OUT18JAN/HOLIDAY INN MIDTOWN/NYC123/CF987654/@440 W 57TH ST@NEW YORK NY 10019",
-                "M3033 1GK16JANHTLZZ 01 NYC OUT17JAN/THE LOFT//CF/",
+                "M3033 1GK28DECHTLZZ 01 NYC OUT03JAN/THE LOFT//CF/",
                 "M304A 1HK15JANCARZE 01 JFK 18JAN ECAR",
                 "M3058 1GK20JANOTHAA 0100 JFKLAX 1800 2130",
                 "MF01 #JOHN.SMITH@EXAMPLE.COM");
@@ -67,6 +67,11 @@ namespace ImporterTests
             Assert.Equal(new DateTime(2027, 1, 15, 10, 30, 0), air.StartDateTimeLocal);
             Assert.Equal(new DateTime(2027, 1, 15, 13, 45, 0), air.EndDateTimeLocal);
 
+            var next = bf.FileData.Attrs.FileDate.Year + 1;
+            Assert.Equal(new DateTime(next, 1, 15, 15, 0, 0), bf.Segments[1].StartDateTimeLocal);
+            Assert.Equal(new DateTime(next, 1, 18, 10, 0, 0), bf.Segments[1].EndDateTimeLocal);
+            Assert.Equal(new DateTime(next - 1, 12, 28, 15, 0, 0), bf.Segments[2].StartDateTimeLocal);
+            Assert.Equal(new DateTime(next, 1, 3, 10, 0, 0), bf.Segments[2].EndDateTimeLocal);
             var hotel = (HotelSegment)bf.Segments[1].SegmentData;
             Assert.Equal(new[] { "HOLIDAY INN MIDTOWN", "NYC123", "987654", "HI", "NYC" },
                 new[] { hotel.HotelName, hotel.PropertyCode, hotel.ConfirmationNbr, bf.Segments[1].Supplier.SupplierCode, bf.Segments[1].StartLocation.LocationCode });
@@ -82,8 +87,8 @@ namespace ImporterTests
 
             var passive = bf.Segments[4];
             Assert.Equal(new object[] { 5, "AA", "100", "JFK", "LAX", "GK" }, new object[] { passive.SegmentNbr, passive.Supplier.SupplierCode, ((AirSegment)passive.SegmentData).FlightNbr, passive.StartLocation.LocationCode, passive.EndLocation.LocationCode, passive.Status });
-            Assert.Equal(new TimeSpan(18, 0, 0), passive.StartDateTimeLocal.TimeOfDay);
-            Assert.Equal(passive.StartDateTimeLocal.Date.AddHours(21.5), passive.EndDateTimeLocal);
+            Assert.Equal(new DateTime(next, 1, 20, 18, 0, 0), passive.StartDateTimeLocal);
+            Assert.Equal(new DateTime(next, 1, 20, 21, 30, 0), passive.EndDateTimeLocal);
         }
 
         [Fact]
@@ -100,7 +105,7 @@ namespace ImporterTests
                 Air("01", "LHR", "SIN", "15JAN", "2130", "1745", "1"),
                 Air("02", "SIN", "LHR", "20JAN", "0130", "2300", "4"),
                 "M3038 1GK20JANOTHAA 0100 JFKLAX 2200 0130+1",
-                "M304A 1HK15JANCARZE 01 JFK 18JAN ECAR /ARR-1400/RET-0900/CF-ABC123/DO-LGA",
+                "M304A 1HK10DECCARZE 01 JFK 14DEC ECAR /ARR-1700/RET-0900/CF-ABC123/DO-LGA",
                 "M3051 1HK15JANLHR JFK");
 
             var bf = transaction.BookingFiles[0];
@@ -108,8 +113,8 @@ namespace ImporterTests
             Assert.Equal(new DateTime(2027, 1, 19, 23, 0, 0), bf.Segments[1].EndDateTimeLocal);
             Assert.Equal(bf.Segments[2].StartDateTimeLocal.Date.AddDays(1).AddHours(1.5), bf.Segments[2].EndDateTimeLocal);
             var car = bf.Segments[3];
-            Assert.Equal(new DateTime(2027, 1, 15, 14, 0, 0), car.StartDateTimeLocal);
-            Assert.Equal(new DateTime(2027, 1, 18, 9, 0, 0), car.EndDateTimeLocal);
+            Assert.Equal(new DateTime(bf.FileData.Attrs.FileDate.Year, 12, 10, 17, 0, 0), car.StartDateTimeLocal);
+            Assert.Equal(new DateTime(bf.FileData.Attrs.FileDate.Year, 12, 14, 9, 0, 0), car.EndDateTimeLocal);
             Assert.Equal("ABC123", ((CarSegment)car.SegmentData).ConfirmNbr);
             Assert.Equal("JFK", car.StartLocation.LocationCode);
             Assert.Equal("LGA", car.EndLocation.LocationCode);

@@ -58,7 +58,7 @@ namespace cyveNex.Sabre
                 int fileYear = createDate.Year;
                 DateTime new_date = DateTime.Parse(dateData + fileYear.ToString(CultureInfo.InvariantCulture), CultureInfo.InvariantCulture);
 
-                if (new_date < createDate)
+                if (new_date < createDate.Date)
                 {
                     new_date = new_date.AddYears(1);
                 }
@@ -70,7 +70,7 @@ namespace cyveNex.Sabre
             }
         }
 
-        public DateTime ParseDateTime(string dateStr, string timeStr, DateTime dateTime)
+        public DateTime ParseDateTime(string dateStr, string timeStr, DateTime dateTime, bool fileDate = false)
         {
             try
             {
@@ -79,9 +79,10 @@ namespace cyveNex.Sabre
                     timeStr = "0000";
                 }
 
-                for (int i = dateTime.Year; i > 2000; i--)
+                for (int i = dateTime.Year; i > 2000 && i <= dateTime.Year + 8; i += fileDate ? -1 : 1)
                 {
-                    if (DateTime.TryParse(dateStr + i.ToString(CultureInfo.InvariantCulture) + " " + timeStr.Substring(0, 2) + ":" + timeStr.Substring(2, 2), out var resultDate))
+                    if (DateTime.TryParse(dateStr + i.ToString(CultureInfo.InvariantCulture) + " " + timeStr.Substring(0, 2) + ":" + timeStr.Substring(2, 2), out var resultDate)
+                        && (fileDate || resultDate.Date >= dateTime.Date))
                     {
                         return resultDate;
                     }
@@ -99,7 +100,7 @@ namespace cyveNex.Sabre
         {
             try
             {
-                return ParseDateTime(dateStr, timeStr, fileInfo.CreationTime);
+                return ParseDateTime(dateStr, timeStr, fileInfo.CreationTime, true);
             }
             catch
             {
