@@ -18,7 +18,7 @@ for (let a = 65; a <= 90; a++) {
     for (let b = 65; b <= 90; b++) {
         const code = String.fromCharCode(a, b);
         const name = regions.of(code);
-        if (name && name !== code && !countryCodes[name]) {
+        if (name && name !== code && !countryCodes[name] && Intl.getCanonicalLocales('und-' + code)[0] === 'und-' + code) {
             countryCodes[name] = code;
         }
     }
