@@ -29,8 +29,8 @@ namespace ImporterTests
                 "<ImmediateDetail IssueRef=\"Q8SWNMK\" OrderItemRef=\"WXRL-1\" FulfilmentType=\"P2P\" ToDCTR=\"TL\"><Account ExternalRef=\"CLIENT9\" />" +
                 "<BookingAgent><Email Address=\"agent@example.com\" /></BookingAgent>" +
                 "<PassengerGroup><Passenger Ref=\"P1\"><Person Title=\"Mr\" FirstName=\"John\" LastName=\"Smith\" /><Email Address=\"john@example.com\" /></Passenger></PassengerGroup>" +
-                "<Segment JourneyTime=\"PT2H\" Distance=\"180\" DistanceUnits=\"mi\">" + EvolviLeg("1", "Train", "<TOC Code=\"10\" Name=\"LNER\" />") + EvolviLeg("2", "Bus", string.Empty) +
-                "<Ticket TicketRef=\"1\" PassengerRef=\"P1\"><Sale><Fare TotalAmount=\"15.0000\" /></Sale></Ticket></Segment></ImmediateDetail>" +
+                "<Segment JourneyTime=\"PT2H\" Distance=\"180\" DistanceUnits=\"mi\"><Ticket TicketRef=\"1\" PassengerRef=\"P1\"><Sale><Fare TotalAmount=\"15.0000\" /></Sale>" +
+                EvolviLeg("1", "Train", "<TOC Code=\"10\" Name=\"LNER\" />") + EvolviLeg("2", "Bus", string.Empty) + "</Ticket></Segment></ImmediateDetail>" +
                 "<ImmediateDetail IssueRef=\"XQ\" OrderItemRef=\"WXRL-2\"><Account ExternalRef=\"CLIENT9\" /><PassengerGroup /></ImmediateDetail>" +
                 "<ImmediateDetail OrderItemRef=\"WXRL-3\" TransactionType=\"PreIssue\"><Account ExternalRef=\"CLIENT9\" /></ImmediateDetail>" +
                 "<ImmediateDetail OrderItemRef=\"WXRL-4\"><Account ExternalRef=\"CLIENT9\" /><PassengerGroup /></ImmediateDetail></Transaction>");

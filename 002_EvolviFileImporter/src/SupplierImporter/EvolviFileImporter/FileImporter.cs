@@ -222,7 +222,7 @@ namespace cyveNex.Evolvi
 
                 foreach (XmlElement t in xmlNode.SelectNodes("Ticket"))
                 {
-                    XmlNodeList legs = xmlNode.SelectNodes("Leg");
+                    XmlNodeList legs = t.SelectNodes("Leg");
                     int legCount = 0;
 
                     foreach (XmlElement xe in legs)
