@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Linq;
 using cyveNex.Entities;
+using cyveNex.Settings;
 using Xunit;
 
 namespace ImporterTests
@@ -101,7 +102,7 @@ namespace ImporterTests
         [Fact]
         public void DateIndicatorsVariableCarDataAndBadLines()
         {
-            var transaction = Import(Header(), Pax("01", "SMITH/JOHN MR"),
+            var transaction = Import(Header(), Pax("01", "SMITH/JOHN MR"), Pax("02", "MADONNA"),
                 Air("01", "LHR", "SIN", "15JAN", "2130", "1745", "1"),
                 Air("02", "SIN", "LHR", "20JAN", "0130", "2300", "4"),
                 "M3038 1GK20JANOTHAA 0100 JFKLAX 2200 0130+1",
@@ -109,6 +110,7 @@ namespace ImporterTests
                 "M3051 1HK15JANLHR JFK");
 
             var bf = transaction.BookingFiles[0];
+            Assert.Equal(new[] { "SMITH", "MADONNA" }, bf.Passengers.Select(p => p.LastName.Trim()));
             Assert.Equal(new DateTime(2027, 1, 16, 17, 45, 0), bf.Segments[0].EndDateTimeLocal);
             Assert.Equal(new DateTime(2027, 1, 19, 23, 0, 0), bf.Segments[1].EndDateTimeLocal);
             Assert.Equal(bf.Segments[2].StartDateTimeLocal.Date.AddDays(1).AddHours(1.5), bf.Segments[2].EndDateTimeLocal);
@@ -120,6 +122,25 @@ namespace ImporterTests
             Assert.Equal("LGA", car.EndLocation.LocationCode);
             Assert.Equal(4, bf.Segments.Count);
             Assert.Contains(transaction.ParseWarnings, w => w.StartsWith("Error parsing M03-AIR Section", StringComparison.Ordinal));
+        }
+
+        [Fact]
+        public void EachPassiveAirMaskIsTriedOnceAndAnImporterReadsEachFileAfresh()
+        {
+            ApplicationConfiguration.LoadConfig(TestFiles.Shipped, "1S");
+            var mask = new SabreSettings().PASAIRMask[0];
+            var dir = TestFiles.NewFolder();
+            ApplicationConfiguration.LoadConfig(TestFiles.Settings(dir, "1S", sections: "[sabre]\nPASAIRMask = \"^M3NOMATCH\n" + mask + "\n" + mask + "\"\n"), "1S");
+            var importer = new cyveNex.FileImporter().Instance;
+            var first = Path.Combine(dir, "first.mir");
+            var second = Path.Combine(dir, "second.mir");
+            File.WriteAllText(first, Header() + "\n" + Pax("01", "SMITH/JOHN MR") + "\nM3018 1GK20JANOTHAA 0100 JFKLAX 1800 2130\n");
+            File.WriteAllText(second, Header().Replace("ABCDEF", "GHIJKL") + "\n" + Pax("01", "JONES/ANN MS") + "\n");
+
+            Assert.Equal("AA", Assert.Single(importer.ImportFile(new FileInfo(first)).BookingFiles[0].Segments).Supplier.SupplierCode);
+            var bf = importer.ImportFile(new FileInfo(second)).BookingFiles[0];
+            Assert.Equal("GHIJKL", bf.FileData.Locator);
+            Assert.Equal("JONES", Assert.Single(bf.Passengers).LastName);
         }
     }
 }

@@ -79,7 +79,7 @@ namespace cyveNex.Sabre
                 {
                     Match m = Regex.Match(line, item);
 
-                    if (!m.Success) return;
+                    if (!m.Success) continue;
 
                     var segData = new AirSegment();
                     var segment = new Segment() { SegmentData = segData, SegmentType = "AIR" };
@@ -132,6 +132,7 @@ namespace cyveNex.Sabre
                             break;
                     }
                     bf.Segments.Add(segment);
+                    break;
                 }
             }
             catch (Exception exc)

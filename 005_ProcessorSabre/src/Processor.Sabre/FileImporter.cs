@@ -30,13 +30,16 @@ namespace cyveNex.Sabre
             var transaction = new Transaction
             {
                 FileInfo = fileInfo,
-                DoLocationLookup = true,
-                DoConvert2Utc = false
+                DoLocationLookup = DoLocationLookup,
+                DoConvert2Utc = DoConvert2Utc
             };
 
             try
             {
                 ApplicationConfiguration.GDSConfig = new Settings.SabreSettings();
+                Lines.Clear();
+                M9Lines.Clear();
+                Counter = 0;
                 Lines.AddRange(File.ReadAllLines(fileInfo.FullName).ToList());
 
                 var bf = ParseHeader(fileInfo);
@@ -152,7 +155,7 @@ namespace cyveNex.Sabre
                 {
                     PaxRef = m.Groups["pax_nbr"].Value.Trim(),
                     LastName = names[0],
-                    FirstName = names[1],
+                    FirstName = names.Length > 1 ? names[1] : string.Empty,
                     PaxData = new PassengerData()
                 };
                 bf.Passengers.Add(pax);

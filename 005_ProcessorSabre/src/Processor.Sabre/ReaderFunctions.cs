@@ -74,7 +74,8 @@ namespace cyveNex.Sabre
         {
             try
             {
-                if (timeStr.Contains("2400"))
+                var endOfDay = timeStr.Contains("2400");
+                if (endOfDay)
                 {
                     timeStr = "0000";
                 }
@@ -84,7 +85,7 @@ namespace cyveNex.Sabre
                     if (DateTime.TryParse(dateStr + i.ToString(CultureInfo.InvariantCulture) + " " + timeStr.Substring(0, 2) + ":" + timeStr.Substring(2, 2), out var resultDate)
                         && (fileDate || resultDate.Date >= dateTime.Date))
                     {
-                        return resultDate;
+                        return endOfDay ? resultDate.AddDays(1) : resultDate;
                     }
                 }
 
