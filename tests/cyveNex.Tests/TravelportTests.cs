@@ -126,23 +126,41 @@ namespace ImporterTests
         public void PassiveStatusAirlineOverrideAndAlwaysMatch()
         {
             var settings = TestFiles.Settings(TestFiles.NewFolder(), options: "AirlineOverrideRegex = ^AIRLINE/(?<airline_code>\\w+)", sections:
-                "[travelport]\nHomePhoneItem = true\nHomePhoneType = H\nHomePhoneAlwaysMatch = true\nHomePhoneMask = ^(?<value>[0-9 ]+)\\*(?<pax_name>.+)$");
+                "[travelport]\nHomePhoneItem = true\nHomePhoneType = H\nHomePhoneAlwaysMatch = true\nHomePhoneMask = ^(?<value>[0-9 ]+)\\*(?<pax_name>.+)$\n" +
+                "PhoneEmailItem = true\nPhoneEmailEntryType = DI\nPhoneEmailType = 3000\nPhoneEmailMask = ^EMAIL-(?<value>\\S+)");
             var bf = Import(settings, Booking(
                     "<Phone><Type>H</Type><PhoneNbr>01632 960000*NOBODY</PhoneNbr></Phone><Phone><Type>H</Type><PhoneNbr>01632 960001*JONES</PhoneNbr></Phone>",
                     AirSegment(1, "ZZ", "GK") + AirSegment(2, "BA", "HK"),
-                    Remark(3010, "AIRLINE/XQ"))).BookingFiles[0];
+                    Remark(3010, "AIRLINE/XQ") + Remark(3000, "EMAIL-A//B.COM") + Remark(3010, "EMAIL-C//D.COM"))).BookingFiles[0];
 
             Assert.True(bf.AirTicketHistory);
             Assert.Equal(new[] { "XQ", "BA" }, bf.Segments.Select(s => s.Supplier.SupplierCode));
             Assert.Empty(bf.Passengers[0].PaxData.HomePhone);
             Assert.Equal(new[] { "01632 960001" }, bf.Passengers[1].PaxData.HomePhone);
+            Assert.Equal(new[] { "A@B.COM" }, bf.Passengers[0].PaxData.EmailAddress);
+        }
+
+        [Fact]
+        public void BadSegmentsGiveWarningsAndACancelledBookingKeepsItsData()
+        {
+            var car = "<CarSegment><SegmentNbr>4</SegmentNbr><StatusCode>HK</StatusCode><PickUpDate>20270116</PickUpDate><ReturnDate>20270119</ReturnDate><CityCode>SIN</CityCode>" +
+                "<VendorCode>ZE</VendorCode><NumberOfCars>1</NumberOfCars><CarType>ECAR</CarType><ConfirmationNbr>C123</ConfirmationNbr></CarSegment>";
+            var transaction = Import(TestFiles.Shipped, Booking(string.Empty,
+                AirSegment(1, "BA", "HK").Replace("<ChangeOfDay>1</ChangeOfDay>", string.Empty) + AirSegment(2, "BA", "HK") +
+                car.Replace("20270116", "2027XX16") + car, string.Empty).Replace("<NameItem>", "<Removed>").Replace("</NameItem>", "</Removed>"));
+
+            var bf = Assert.Single(transaction.BookingFiles);
+            Assert.Equal(new[] { "1G", "XYZ789" }, new[] { bf.FileData.GDS, bf.FileData.Locator });
+            Assert.Empty(bf.Passengers);
+            Assert.Equal(new[] { "AIR", "CAR" }, bf.Segments.Select(s => s.SegmentType));
+            Assert.Equal(2, transaction.ParseWarnings.Count);
         }
 
         [Fact]
         public void TicketingDataIsKeptAsPluginData()
         {
             var transaction = Import(TestFiles.Shipped, "<GIDS><TicketingData><TicketEvent><RecordLocator>XYZ789</RecordLocator><OwningAgencyPseudo>7AB1</OwningAgencyPseudo>" +
-                "<TicketNumber>1251234567890</TicketNumber></TicketEvent><FlightCoupon /><FlightCoupon /></TicketingData></GIDS>");
+                "<TicketNumber>0061234567890</TicketNumber></TicketEvent><FlightCoupon /><FlightCoupon /></TicketingData></GIDS>");
 
             Assert.Equal(FileType.FoodForThought, transaction.FileType);
             var bf = Assert.Single(transaction.BookingFiles);
@@ -150,7 +168,7 @@ namespace ImporterTests
             Assert.True(bf.AirTicketHistory);
             var data = (KeyValuePair<string, GIDS>)Assert.Single(bf.PluginData);
             Assert.Equal("TicketData", data.Key);
-            Assert.Equal(1251234567890d, data.Value.TicketingData.TicketEvent.TicketNumber);
+            Assert.Equal("0061234567890", data.Value.TicketingData.TicketEvent.TicketNumber);
             Assert.Equal(2, data.Value.TicketingData.FlightCoupon.Count);
         }
     }

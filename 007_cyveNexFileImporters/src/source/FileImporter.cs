@@ -39,7 +39,7 @@ namespace cyveNex.Travelport
             {
                 return null;
             }
-            Transaction transaction = new Transaction { FileInfo = fileInfo, DoLocationLookup = true, DoConvert2Utc = false };
+            Transaction transaction = new Transaction { FileInfo = fileInfo, DoLocationLookup = DoLocationLookup, DoConvert2Utc = DoConvert2Utc };
             BookingFile bookingFile = new BookingFile();
             bookingFile.FileData.Attrs.FileName = fileInfo.FullName;
             //// get rid of that stupid dtd download.  No internet connection
@@ -99,12 +99,6 @@ namespace cyveNex.Travelport
                     XmlNodeList xmlNodeList = XmlDocument.SelectNodes("/GIDS/BookingFareData/BookingData/PassengerInformation/NameItem");
 
                     #region No Passengers
-                    if (xmlNodeList.Count == 0)
-                    {
-                        // CANCELED
-                        XmlDocument = null;
-                    }
-
                     foreach (XmlNode node in xmlNodeList)
                     {
                         try
@@ -267,9 +261,9 @@ namespace cyveNex.Travelport
                     }
                 }
             }
-            catch (Exception)
+            catch (Exception ex)
             {
-                throw new Exception("Error Processing ClientCode");
+                throw new Exception("Error Processing ClientCode", ex);
             }
         }
 

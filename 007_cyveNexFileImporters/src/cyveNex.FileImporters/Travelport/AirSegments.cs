@@ -68,7 +68,7 @@ namespace cyveNex.Travelport
                     }
                     bf.Segments.Add(seg);
                 }
-                catch (XmlException xe)
+                catch (Exception xe)
                 {
                     transaction.ParseWarnings.Add("Error processing Air Segments: " + xe.Message + Environment.NewLine + xmlNode.OuterXml.ToString());
                 }

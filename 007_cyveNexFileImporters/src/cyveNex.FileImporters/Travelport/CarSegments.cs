@@ -40,9 +40,9 @@ namespace cyveNex.Travelport
 
                         bf.Segments.Add(seg);
                     }
-                    catch
+                    catch (Exception xe)
                     {
-                        throw;
+                        importTransaction.ParseWarnings.Add("Error processing GDS Car: " + xe.Message);
                     }
 
                 }

@@ -38,7 +38,7 @@ namespace cyveNex.Travelport
                 {
                     if (config.Item == true && config.EntryType == "DI")
                     {
-                        if (string.IsNullOrEmpty(config.TypeFlag) || config.TypeFlag == xmlNode["FreeText"].InnerText)
+                        if (string.IsNullOrEmpty(config.TypeFlag) || config.TypeFlag == xmlNode["Keyword"].InnerText)
                         {
                             var regex = new Regex(config.Mask);
                             Match match = regex.Match(xmlNode["FreeText"].InnerText);

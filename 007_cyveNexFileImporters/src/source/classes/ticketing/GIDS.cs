@@ -22,10 +22,10 @@ namespace cyveNex.Travelport
         public double TPFTimeStamp { get; set; }
 
         [XmlElement(ElementName = "TicketNumber")]
-        public double TicketNumber { get; set; }
+        public string TicketNumber { get; set; }
 
         [XmlElement(ElementName = "ConjunctiveTicketNbr")]
-        public double ConjunctiveTicketNbr { get; set; }
+        public string ConjunctiveTicketNbr { get; set; }
 
         [XmlElement(ElementName = "YearOfTravel")]
         public int YearOfTravel { get; set; }
@@ -255,7 +255,7 @@ namespace cyveNex.Travelport
     {
 
         [XmlElement(ElementName = "TicketNbr")]
-        public double TicketNbr { get; set; }
+        public string TicketNbr { get; set; }
 
         [XmlElement(ElementName = "TicketNbrConjunctive")]
         public object TicketNbrConjunctive { get; set; }
@@ -282,7 +282,7 @@ namespace cyveNex.Travelport
         public int DecimalPlaces { get; set; }
 
         [XmlElement(ElementName = "OriginalTicketNbr")]
-        public double OriginalTicketNbr { get; set; }
+        public string OriginalTicketNbr { get; set; }
 
         [XmlElement(ElementName = "FullPartialIndicator")]
         public string FullPartialIndicator { get; set; }
@@ -355,7 +355,7 @@ namespace cyveNex.Travelport
     {
 
         [XmlElement(ElementName = "TicketNbr")]
-        public double TicketNbr { get; set; }
+        public string TicketNbr { get; set; }
 
         [XmlElement(ElementName = "BoardPoint")]
         public string BoardPoint { get; set; }
