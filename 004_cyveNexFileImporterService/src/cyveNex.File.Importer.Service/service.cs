@@ -297,18 +297,22 @@ namespace cyveNex.File.Importer
         {
             try
             {
-                var client = new HttpClient();
-                var byteArray = Encoding.ASCII.GetBytes(ApplicationConfiguration.Queue.User + ":" + ApplicationConfiguration.Queue.Pwd);
-                client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Basic", Convert.ToBase64String(byteArray));
-                client.DefaultRequestHeaders.Add("X-FileName", fileName);
-                client.DefaultRequestHeaders.Accept.Add(new MediaTypeWithQualityHeaderValue("application/json"));
-
-                var content = new StringContent(json, Encoding.UTF8, "application/json");
-
-                var response = client.PostAsync(ApplicationConfiguration.Queue.Url, content).Result;
-                if (response.StatusCode != HttpStatusCode.OK)
+                using (var client = new HttpClient())
                 {
-                    throw new HttpRequestException();
+                    var byteArray = Encoding.ASCII.GetBytes(ApplicationConfiguration.Queue.User + ":" + ApplicationConfiguration.Queue.Pwd);
+                    client.DefaultRequestHeaders.Authorization = new AuthenticationHeaderValue("Basic", Convert.ToBase64String(byteArray));
+                    client.DefaultRequestHeaders.Add("X-FileName", fileName);
+                    client.DefaultRequestHeaders.Accept.Add(new MediaTypeWithQualityHeaderValue("application/json"));
+
+                    var content = new StringContent(json, Encoding.UTF8, "application/json");
+
+                    using (var response = client.PostAsync(ApplicationConfiguration.Queue.Url, content).Result)
+                    {
+                        if (response.StatusCode != HttpStatusCode.OK)
+                        {
+                            throw new HttpRequestException();
+                        }
+                    }
                 }
             }
             catch
