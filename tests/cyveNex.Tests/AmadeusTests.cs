@@ -53,7 +53,8 @@ namespace ImporterTests
                 "AITANCLIENT01",
                 "RM*CYVENEX/ECD/MOBILE/447700900999;P1",
                 "RM*CYVENEX/ECD/CONTACT/JANE SMITH;P1",
-                "RM*CYVENEX/ECD/PHONE/442079460000;P1");
+                "RM*CYVENEX/ECD/PHONE/442079460000;P1",
+                "RM*OTHER/ECD/PHONE/999;P1");
 
             Assert.Equal(FileType.Itinerary, transaction.FileType);
             Assert.Empty(transaction.ParseWarnings);
@@ -135,6 +136,17 @@ namespace ImporterTests
 
             var bt = TestFiles.Import(TestFiles.Shipped, "1A", TestFiles.Amadeus(dir, "bt.txt", "BT", TestFiles.AirLine));
             Assert.Single(bt.BookingFiles[0].Segments);
+
+            var path = TestFiles.Amadeus(dir, "void18.txt", "IM", TestFiles.AirLine);
+            var lines = File.ReadAllLines(path);
+            lines[0] = "AIR-BLK207";
+            lines[1] = "AMD 0100000001VOID";
+            File.WriteAllLines(path, lines);
+            var importer = new cyveNex.FileImporter().Instance;
+            importer.ImportFile(new FileInfo(Path.Combine(dir, "bt.txt")));
+            var voided18 = importer.ImportFile(new FileInfo(path));
+            Assert.Equal(FileType.Void, voided18.FileType);
+            Assert.Empty(voided18.BookingFiles[0].Segments);
         }
 
         [Fact]
@@ -157,7 +169,8 @@ namespace ImporterTests
                 "H-001;002OLHR;LONDON LHR;JFK;NEW YORK JFK;BA    OPEN Y;20MAR;HK01",
                 "X-001;002OLHR;LONDON LHR;JFK;NEW YORK JFK;AA    OPEN Y",
                 "H-002;003OLHR;LONDON LHR;JFK;NEW YORK JFK;BA    0175 Y Y 29FEB1030 1345 29FEB;HK01",
-                "H-003;004OLHR;LONDON LHR;JFK;NEW YORK JFK;BA    0175 Y Y 01MAR1030 1345 01MAR;HK01;;;;;;;;;;;;;;;FLWN").BookingFiles[0];
+                "H-003;004OLHR;LONDON LHR;JFK;NEW YORK JFK;BA    0175 Y Y 01MAR1030 1345 01MAR;HK01;;;;;;;;;;;;;;;FLWN",
+                "H-004;005OLHR;LONDON LHR;JFK;NEW YORK JFK;BA    0175 Y Y 02MAR1030 1345 02MAR;HK01").BookingFiles[0];
 
             var open = bf.Segments[0];
             Assert.Equal("OPEN", Air(open).FlightNbr);
@@ -165,7 +178,11 @@ namespace ImporterTests
             Assert.Equal(new DateTime(2027, 3, 20), open.StartDateTimeLocal);
             Assert.Equal(open.StartDateTimeLocal, open.EndDateTimeLocal);
             Assert.Equal(new DateTime(2028, 2, 29, 10, 30, 0), bf.Segments[1].StartDateTimeLocal);
-            Assert.Equal(new DateTime(2028, 3, 1, 10, 30, 0), bf.Segments[2].StartDateTimeLocal);
+            Assert.Equal(new DateTime(2027, 3, 1, 10, 30, 0), bf.Segments[2].StartDateTimeLocal);
+            Assert.Equal(new DateTime(2028, 3, 2, 10, 30, 0), bf.Segments[3].StartDateTimeLocal);
+
+            var leap = Import(TestFiles.Shipped, "D-280201;280229;280301", "H-001;002OLHR;LONDON LHR;JFK;NEW YORK JFK;BA    0175 Y Y 29FEB1030 1345 29FEB;HK01").BookingFiles[0];
+            Assert.Equal(new DateTime(2028, 2, 29, 13, 45, 0), leap.Segments[0].EndDateTimeLocal);
         }
 
         [Fact]

@@ -36,6 +36,9 @@ namespace cyveNex.Amadeus
 				DoConvert2Utc = false
 			};
 			BookingFile.FileData.Attrs.FileName = fileInfo.FullName;
+			FileData.Clear();
+			RMs.Clear();
+			AirOpt = null;
 			FileData.AddRange(File.ReadAllLines(fileInfo.FullName).ToList());
 
 			ParseHeader(transaction);
@@ -53,7 +56,7 @@ namespace cyveNex.Amadeus
 				{
 					if (transaction.FileType !=
 						FileType.Itinerary &&
-						!AirOpt.Equals("BT", StringComparison.InvariantCulture))
+						!string.Equals(AirOpt, "BT", StringComparison.InvariantCulture))
 					{
 						transaction.BookingFiles.Add(BookingFile);
 						return transaction;
@@ -181,7 +184,7 @@ namespace cyveNex.Amadeus
 
 				try
 				{
-					if (FileData.Count > 1 && FileData[1].Length > 18 && FileData[1].ToString(CultureInfo.InvariantCulture).Substring(14, 4).Equals("VOID", StringComparison.InvariantCulture))
+					if (FileData.Count > 1 && FileData[1].Length >= 18 && FileData[1].ToString(CultureInfo.InvariantCulture).Substring(14, 4).Equals("VOID", StringComparison.InvariantCulture))
 					{
 						transaction.FileType = FileType.Void;
 					}
@@ -474,7 +477,7 @@ namespace cyveNex.Amadeus
 			try
 			{
 				if (tokens.Length < 2 ||
-					(tokens[0].ToString(CultureInfo.InvariantCulture) != "CYVENEX" &
+					(tokens[0].ToString(CultureInfo.InvariantCulture) != "RM*CYVENEX" ||
 					 tokens[1].ToString(CultureInfo.InvariantCulture) != "ECD"))
 				{
 					return;

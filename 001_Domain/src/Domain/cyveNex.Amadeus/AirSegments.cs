@@ -169,7 +169,8 @@ namespace cyveNex.Amadeus
             {
                 DateTime segmentDateTime;
                 var changeYear = importer.BookingFile.FileData.Attrs.ChangeDate.Year;
-                if (timeStr.Contains("2400"))
+                var endOfDay = timeStr.Contains("2400");
+                if (endOfDay)
                 {
                     timeStr = "0000";
                 }
@@ -178,7 +179,8 @@ namespace cyveNex.Amadeus
                 {
                     if (importer.BookingFile.FileData.Attrs.ChangeDate.Day == 29 && importer.BookingFile.FileData.Attrs.ChangeDate.Month == 2)
                     {
-                        segmentDateTime = importer.BookingFile.FileData.Attrs.ChangeDate;
+                        segmentDateTime = DateTime.Parse(dateStr + changeYear.ToString(CultureInfo.InvariantCulture) + " " +
+                                timeStr.Substring(0, 2) + ":" + timeStr.Substring(2, 2), CultureInfo.InvariantCulture);
                     }
                     else
                     {
@@ -204,14 +206,14 @@ namespace cyveNex.Amadeus
                                                         changeYear.ToString(CultureInfo
                                                             .InvariantCulture) + " " + timeStr.Substring(0, 2) + ":" +
                                                         timeStr.Substring(2, 2), CultureInfo.InvariantCulture);
-                    if (tempDateTime < importer.BookingFile.FileData.Attrs.ChangeDate)
+                    if (tempDateTime < importer.BookingFile.FileData.Attrs.ChangeDate && flown != "FLWN")
                     {
                         tempDateTime = tempDateTime.AddYears(1);
                     }
 
                     segmentDateTime = tempDateTime;
                 }
-                return segmentDateTime;
+                return endOfDay ? segmentDateTime.AddDays(1) : segmentDateTime;
             }
             catch (Exception)
             {
