@@ -44,8 +44,8 @@ namespace cyveNex.Trainline
             {
                 FileInfo = fileInfo,
                 FileType = FileType.Air,
-                DoLocationLookup = false,
-                DoConvert2Utc = true
+                DoLocationLookup = DoLocationLookup,
+                DoConvert2Utc = DoConvert2Utc
             };
 
             XmlNodeList ticketNodes;
@@ -80,9 +80,9 @@ namespace cyveNex.Trainline
                     }
 
                 }
-                catch (XmlException) { }
+                catch (Exception) { }
 
-                if (ticketNode["RetailingInformation"].FirstChild["AccountDetails"] != null)
+                if (ticketNode["RetailingInformation"].FirstChild?["AccountDetails"] != null)
                 {
                     bookingFile.FileData.ClientCode = ticketNode["RetailingInformation"].FirstChild["AccountDetails"].Attributes.GetNamedItem("AccountID").Value;
                 }
@@ -94,7 +94,7 @@ namespace cyveNex.Trainline
                     bookingFile.FileData.Attrs.ChangeDate = bookingFile.FileData.Attrs.CreateDate;
                     bookingFile.FileData.Attrs.FileDate = fileInfo.CreationTime;
                 }
-                catch (XmlException) { }
+                catch (Exception) { }
 
                 bookingFile.FileData.FileReference = bookingFile.FileData.GDS + bookingFile.FileData.Locator;
                 bookingFile.FileData.Version = bookingFile.FileData.Locator;

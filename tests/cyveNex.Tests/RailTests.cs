@@ -69,12 +69,13 @@ namespace ImporterTests
                 "<TripInformation><Trip><PassengerDetails><Passenger FirstName=\"John\" LastName=\"Smith\" Title=\"Mr\" /><Passenger FirstName=\"Ann\" LastName=\"Jones\" /></PassengerDetails>" +
                 "<Journey BookingId=\"B1\"><Fare Class=\"Standard\" /><JourneyLegInformation>" + leg + "<Operator Name=\"LNER\" Code=\"GR\" /></Leg>" +
                 leg.Replace("Outward", "Return") + "<Operator Name=\"Replacement Bus\" /></Leg></JourneyLegInformation></Journey></Trip></TripInformation></Ticket>" +
-                "<Ticket TransactionId=\"TL124\"><RetailingInformation><Retailer CorporateReference=\"CORP1\" /></RetailingInformation>" +
-                "<TripInformation><Trip><PassengerDetails /></Trip></TripInformation></Ticket></Tickets>");
+                "<Ticket TransactionId=\"TL124\"><RetailingInformation><Retailer /></RetailingInformation>" +
+                "<TripInformation><Trip><PassengerDetails /></Trip></TripInformation></Ticket>" +
+                "<Ticket TransactionId=\"TL125\"><RetailingInformation /><TripInformation><Trip><PassengerDetails /></Trip></TripInformation></Ticket></Tickets>");
 
             Assert.Empty(transaction.ParseWarnings);
             Assert.Equal(FileType.Air, transaction.FileType);
-            Assert.Equal(new[] { "TL123", "TL124" }, transaction.BookingFiles.Select(b => b.FileData.Locator));
+            Assert.Equal(new[] { "TL123", "TL124", "TL125" }, transaction.BookingFiles.Select(b => b.FileData.Locator));
             var bf = transaction.BookingFiles[0];
             Assert.Equal(new[] { "TL", "TLTL123", "TL-CORP1", "ACC9", "1.2" },
                 new[] { bf.FileData.GDS, bf.FileData.FileReference, bf.FileData.AgencyOfficeId, bf.FileData.ClientCode, bf.FileData.Attrs.SchemaVersion });
