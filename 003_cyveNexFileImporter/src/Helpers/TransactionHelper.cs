@@ -26,7 +26,8 @@ namespace cyveNex.Helpers {
                         tasks.Add(task);
                     }
                     await Task.WhenAll(tasks);
-                } catch {
+                } catch (Exception e) {
+                    Trace.WriteLine(e.Message);
                 }
 
                 //Sort by UTC

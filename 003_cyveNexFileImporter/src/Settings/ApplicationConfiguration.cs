@@ -1,5 +1,6 @@
 using System;
 using System.Collections.Generic;
+using System.Diagnostics;
 using System.Globalization;
 using System.IO;
 using System.Reflection;
@@ -64,17 +65,18 @@ namespace cyveNex.Settings {
                         plugin.Configs = pluginConfig;
                         switch (pluginConfig["type"]) {
                             case "BookingFile":
-                                BookingFilePlugins.Add(plugin as IBookingFilePlugin);
+                                BookingFilePlugins.Add((IBookingFilePlugin)plugin);
                                 break;
                             case "Transaction":
-                                TransactionPlugins.Add(plugin as ITransactionPlugin);
+                                TransactionPlugins.Add((ITransactionPlugin)plugin);
                                 break;
                             case "Segment":
-                                SegmentPlugins.Add(plugin as ISegmentPlugin);
+                                SegmentPlugins.Add((ISegmentPlugin)plugin);
                                 break;
                             default: break;
                         }
-                    } catch (Exception) {
+                    } catch (Exception ex) {
+                        Trace.WriteLine("Error loading " + section.Section.SectionName + ": " + ex.Message);
                     }
                 }
             }
@@ -85,12 +87,14 @@ namespace cyveNex.Settings {
             fileName = Path.Combine(Path.GetDirectoryName(Assembly.GetExecutingAssembly().Location), fileName);
             try {
                 var dll = Assembly.LoadFrom(fileName);
-                var dllClass = dll.GetExportedTypes()[0];
+                var dllClass = Array.Find(dll.GetExportedTypes(), t => typeof(IPlugin).IsAssignableFrom(t) && !t.IsAbstract);
                 try {
                     obj = dll.CreateInstance(dllClass.FullName);
                 } catch (Exception) {
+                    throw;
                 }
             } catch (Exception) {
+                throw;
             }
             return obj;
         }

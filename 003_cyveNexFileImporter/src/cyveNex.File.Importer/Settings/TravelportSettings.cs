@@ -71,8 +71,9 @@ namespace cyveNex.Settings
                 var list = ApplicationConfiguration.ConfigParser.GetValue("travelport", "EmailTypes", string.Empty).Trim();
                 EmailTypes = list.Split(',').ToList();
             }
-            catch
+            catch (Exception ex)
             {
+                Trace.WriteLine("Error reading Travelport configs: " + ex.Message);
             }
 
             try
