@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Text.RegularExpressions;
 using cyveNex.Entities;
 using cyveNex.Travelport;
 using Xunit;
@@ -145,9 +146,9 @@ namespace ImporterTests
         {
             var car = "<CarSegment><SegmentNbr>4</SegmentNbr><StatusCode>HK</StatusCode><PickUpDate>20270116</PickUpDate><ReturnDate>20270119</ReturnDate><CityCode>SIN</CityCode>" +
                 "<VendorCode>ZE</VendorCode><NumberOfCars>1</NumberOfCars><CarType>ECAR</CarType><ConfirmationNbr>C123</ConfirmationNbr></CarSegment>";
-            var transaction = Import(TestFiles.Shipped, Booking(string.Empty,
+            var transaction = Import(TestFiles.Shipped, Regex.Replace(Booking(string.Empty,
                 AirSegment(1, "BA", "HK").Replace("<ChangeOfDay>1</ChangeOfDay>", string.Empty) + AirSegment(2, "BA", "HK") +
-                car.Replace("20270116", "2027XX16") + car, string.Empty).Replace("<NameItem>", "<Removed>").Replace("</NameItem>", "</Removed>"));
+                car.Replace("20270116", "2027XX16") + car, string.Empty), "<NameItem>.*?</NameItem>", string.Empty));
 
             var bf = Assert.Single(transaction.BookingFiles);
             Assert.Equal(new[] { "1G", "XYZ789" }, new[] { bf.FileData.GDS, bf.FileData.Locator });
