@@ -30,9 +30,8 @@ namespace cyveNex.Amadeus
                 string[] wArr;
                 wArr = Line.Split(';');
 
-                segment.SegmentId = Convert.ToInt32(wArr[0].Substring(2, 3)
-                    .ToString(CultureInfo.InvariantCulture), CultureInfo.InvariantCulture);
-                segment.SegmentNbr = Convert.ToInt32(wArr[1].Substring(0, 3).ToString(CultureInfo.InvariantCulture),
+                segment.SegmentId = Convert.ToInt32(wArr[0].Substring(2, 3), CultureInfo.InvariantCulture);
+                segment.SegmentNbr = Convert.ToInt32(wArr[1].Substring(0, 3),
                     CultureInfo.InvariantCulture);
                 segmentData.StopOver = wArr[1].Substring(3, 1);
                 segment.StartLocation = new Location {LocationCode = wArr[1].Substring(4, 3)};
@@ -95,12 +94,12 @@ namespace cyveNex.Amadeus
 
                 //Check if the "next" segment starts with "X-"
                 //This implies that this is a codeshare
-                if (importer.FileData[importer.Counter + 1].ToString(CultureInfo.InvariantCulture).StartsWith("X-", StringComparison.InvariantCulture))
+                if (importer.FileData[importer.Counter + 1].StartsWith("X-", StringComparison.InvariantCulture))
                 {
                     try
                     {
                         wArr = importer.FileData[importer.Counter + 1]
-                            .Split(Convert.ToChar(";", CultureInfo.InvariantCulture));
+                            .Split(';');
                         string flightNbr = wArr[5].Substring(6, 4);
                         segmentData.CodeShare = wArr[5].Substring(0, 4);
                         if (flightNbr.Equals("OPEN", StringComparison.InvariantCulture))

@@ -46,7 +46,7 @@ namespace cyveNex.Amadeus
 			for (var i = 4; i <= FileData.Count - 1; i++)
 			{
 				Counter = i;
-				if (FileData[i].ToString(CultureInfo.InvariantCulture).Equals(ApplicationConfiguration.Directories.ExportTag,
+				if (FileData[i].Equals(ApplicationConfiguration.Directories.ExportTag,
 					StringComparison.InvariantCulture))
 				{
 					Trace.WriteLine($"Export Tag Found: {FileData[i]}");
@@ -114,11 +114,11 @@ namespace cyveNex.Amadeus
 						switch (sectionCode)
 						{
 							case "AIT":
-								ParseAIT(FileData[i].ToString(CultureInfo.InvariantCulture));
+								ParseAIT(FileData[i]);
 								break;
 
 							case "RM*":
-								RMs.Add(FileData[i].ToString(CultureInfo.InvariantCulture));
+								RMs.Add(FileData[i]);
 								break;
 						}
 					}
@@ -184,7 +184,7 @@ namespace cyveNex.Amadeus
 
 				try
 				{
-					if (FileData.Count > 1 && FileData[1].Length >= 18 && FileData[1].ToString(CultureInfo.InvariantCulture).Substring(14, 4).Equals("VOID", StringComparison.InvariantCulture))
+					if (FileData.Count > 1 && FileData[1].Length >= 18 && FileData[1].Substring(14, 4).Equals("VOID", StringComparison.InvariantCulture))
 					{
 						transaction.FileType = FileType.Void;
 					}
@@ -198,11 +198,11 @@ namespace cyveNex.Amadeus
 
 				var l = FileData[3].Split(';');
 
-				BookingFile.FileData.AgencyOfficeId = $"{BookingFile.FileData.GDS}-{l[6].ToString(CultureInfo.InvariantCulture)}";
+				BookingFile.FileData.AgencyOfficeId = $"{BookingFile.FileData.GDS}-{l[6]}";
 
 				if (string.IsNullOrEmpty(l[6]))
 				{
-					BookingFile.FileData.AgencyOfficeId = $"{BookingFile.FileData.GDS}-{l[8].ToString(CultureInfo.InvariantCulture)}";
+					BookingFile.FileData.AgencyOfficeId = $"{BookingFile.FileData.GDS}-{l[8]}";
 				}
 			}
 			catch (Exception ex)
@@ -263,7 +263,7 @@ namespace cyveNex.Amadeus
 				}
 
 				var x = lineData.Substring(5).Split(';');
-				BookingFile.FileData.ClientCode = x[0].ToString(CultureInfo.InvariantCulture);
+				BookingFile.FileData.ClientCode = x[0];
 			}
 			catch (Exception)
 			{
@@ -370,7 +370,7 @@ namespace cyveNex.Amadeus
 				var paxData = new PassengerData();
 				var pax = new Passenger
 				{
-					PaxRef = lineSplit[1].Substring(0, 2).ToString(CultureInfo.InvariantCulture).TrimStart('0'),
+					PaxRef = lineSplit[1].Substring(0, 2).TrimStart('0'),
 					LastName = nameSplit[0],
 					FirstName = firstNameSplit[0],
 					PaxData = paxData
@@ -477,8 +477,8 @@ namespace cyveNex.Amadeus
 			try
 			{
 				if (tokens.Length < 2 ||
-					(tokens[0].ToString(CultureInfo.InvariantCulture) != "RM*CYVENEX" ||
-					 tokens[1].ToString(CultureInfo.InvariantCulture) != "ECD"))
+					(tokens[0] != "RM*CYVENEX" ||
+					 tokens[1] != "ECD"))
 				{
 					return;
 				}
@@ -519,15 +519,15 @@ namespace cyveNex.Amadeus
 				switch (tokens[2])
 				{
 					case "MOBILE":
-						pax.PaxData.MobilePhone.Add(l[0].ToString(CultureInfo.InvariantCulture));
+						pax.PaxData.MobilePhone.Add(l[0]);
 						break;
 
 					case "CONTACT":
-						pax.PaxData.ECDContact = l[0].ToString(CultureInfo.InvariantCulture);
+						pax.PaxData.ECDContact = l[0];
 						break;
 
 					case "PHONE":
-						pax.PaxData.ECDPhone = l[0].ToString(CultureInfo.InvariantCulture);
+						pax.PaxData.ECDPhone = l[0];
 						break;
 				}
 			}

@@ -27,8 +27,8 @@ namespace cyveNex.Amadeus
 				var lineBits = lineTokens[1].Split(' ');
 				segment.SegmentNbr = Convert.ToInt32(lineTokens[1].Substring(0, 3),
 					CultureInfo.InvariantCulture);
-				segment.Supplier = new Entities.Supplier { SupplierCode = lineBits[1].ToString(CultureInfo.InvariantCulture) };
-				segment.Status = lineBits[2].Substring(0, 2).ToString(CultureInfo.InvariantCulture);
+				segment.Supplier = new Entities.Supplier { SupplierCode = lineBits[1] };
+				segment.Status = lineBits[2].Substring(0, 2);
 				hotelSegment.NbrRooms = Convert.ToInt32(lineBits[2].Substring(2, 2),
 					CultureInfo.InvariantCulture);
 				var tempDate =
@@ -46,14 +46,14 @@ namespace cyveNex.Amadeus
 				segment.EndDateTimeLocal = new DateTime(tempDate.Year, tempDate.Month,
 					tempDate.Day, 10, 0, 0);
 
-				segment.StartLocation = new Entities.Location { LocationCode = lineTokens[3].ToString(CultureInfo.InvariantCulture) };
-				hotelSegment.HotelName = lineTokens[41].ToString(CultureInfo.InvariantCulture);
-				hotelSegment.Address.Add(lineTokens[42].ToString(CultureInfo.InvariantCulture));
-				hotelSegment.Address.Add(lineTokens[43].ToString(CultureInfo.InvariantCulture));
-				hotelSegment.City = lineTokens[44].ToString(CultureInfo.InvariantCulture);
-				hotelSegment.Region = lineTokens[45].ToString(CultureInfo.InvariantCulture);
-				hotelSegment.Country = lineTokens[47].ToString(CultureInfo.InvariantCulture);
-				hotelSegment.PostCode = lineTokens[48].ToString(CultureInfo.InvariantCulture);
+				segment.StartLocation = new Entities.Location { LocationCode = lineTokens[3] };
+				hotelSegment.HotelName = lineTokens[41];
+				hotelSegment.Address.Add(lineTokens[42]);
+				hotelSegment.Address.Add(lineTokens[43]);
+				hotelSegment.City = lineTokens[44];
+				hotelSegment.Region = lineTokens[45];
+				hotelSegment.Country = lineTokens[47];
+				hotelSegment.PostCode = lineTokens[48];
 
 				try
 				{
@@ -92,7 +92,7 @@ namespace cyveNex.Amadeus
 				segment.SegmentNbr = Convert.ToInt32(lineTokens[1].Substring(0, 3),
 					CultureInfo.InvariantCulture);
 				segment.Supplier = new Entities.Supplier();
-				segment.Status = lineBits[0].Substring(0, 2).ToString(CultureInfo.InvariantCulture);
+				segment.Status = lineBits[0].Substring(0, 2);
 				hotelSegment.NbrRooms = Convert.ToInt32(lineBits[0].Substring(2, 2),
 					CultureInfo.InvariantCulture);
 				segment.StartDateTimeLocal =
@@ -102,9 +102,9 @@ namespace cyveNex.Amadeus
 				segment.EndDateTimeLocal = readerFunctions.ParseFileDate(
 					importer.BookingFile.FileData.Attrs.CreateDate, lineTokens[3]);
 
-				segment.StartLocation = new Entities.Location { LocationCode = lineTokens[4].ToString(CultureInfo.InvariantCulture) };
-				var endBits = lineTokens[6].ToString(CultureInfo.InvariantCulture).Split('/');
-				hotelSegment.HotelName = endBits[0].ToString(CultureInfo.InvariantCulture).Trim();
+				segment.StartLocation = new Entities.Location { LocationCode = lineTokens[4] };
+				var endBits = lineTokens[6].Split('/');
+				hotelSegment.HotelName = endBits[0].Trim();
 				var addressBits = new ArrayList();
 				for (int i = 1; i <= endBits.Length - 1; i++)
 				{

@@ -138,7 +138,7 @@ namespace cyveNex.Trainline
             }
             catch (Exception ex)
             {
-                transaction.ParseWarnings.Add("Pax Data Error: " + ex.Message + Environment.NewLine + ticketNode.OuterXml.ToString());
+                transaction.ParseWarnings.Add("Pax Data Error: " + ex.Message + Environment.NewLine + ticketNode.OuterXml);
             }
         }
 
@@ -214,7 +214,7 @@ namespace cyveNex.Trainline
             }
             catch (Exception ex)
             {
-                transaction.ParseWarnings.Add("Segment Data Error: " + ex.Message + Environment.NewLine + ticketNode.OuterXml.ToString());
+                transaction.ParseWarnings.Add("Segment Data Error: " + ex.Message + Environment.NewLine + ticketNode.OuterXml);
             }
         }
 

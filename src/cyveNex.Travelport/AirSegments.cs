@@ -70,7 +70,7 @@ namespace cyveNex.Travelport
                 }
                 catch (Exception xe)
                 {
-                    transaction.ParseWarnings.Add("Error processing Air Segments: " + xe.Message + Environment.NewLine + xmlNode.OuterXml.ToString());
+                    transaction.ParseWarnings.Add("Error processing Air Segments: " + xe.Message + Environment.NewLine + xmlNode.OuterXml);
                 }
             }
 

@@ -74,8 +74,8 @@ namespace cyveNex.Travelport
                 {
                     // its Food for thought
                     bookingFile.FileData.GDS = "1G";
-                    bookingFile.FileData.AgencyOfficeId = XmlDocument.SelectSingleNode("//TicketEvent/OwningAgencyPseudo").InnerText.ToString(CultureInfo.InvariantCulture);
-                    bookingFile.FileData.Locator = XmlDocument.SelectSingleNode("//TicketEvent/RecordLocator").InnerText.ToString(CultureInfo.InvariantCulture);
+                    bookingFile.FileData.AgencyOfficeId = XmlDocument.SelectSingleNode("//TicketEvent/OwningAgencyPseudo").InnerText;
+                    bookingFile.FileData.Locator = XmlDocument.SelectSingleNode("//TicketEvent/RecordLocator").InnerText;
                     bookingFile.FileData.FileReference = bookingFile.FileData.GDS + bookingFile.FileData.Locator;
                     transaction.FileType = FileType.FoodForThought;
                     bookingFile.AirTicketHistory = true;
@@ -134,14 +134,14 @@ namespace cyveNex.Travelport
                 // start grabbing data
                 CommonFunctions cf = new CommonFunctions();
 
-                bookingFile.FileData.GDS = XmlDocument.SelectSingleNode("/GIDS/BookingFareData/BookingData/GeneralInformation/OwningCRS").InnerText.ToString(CultureInfo.InvariantCulture);
-                bookingFile.FileData.Locator = XmlDocument.SelectSingleNode("/GIDS/BookingFareData/BookingData/GeneralInformation/PNRRecordLocator").InnerText.ToString(CultureInfo.InvariantCulture);
+                bookingFile.FileData.GDS = XmlDocument.SelectSingleNode("/GIDS/BookingFareData/BookingData/GeneralInformation/OwningCRS").InnerText;
+                bookingFile.FileData.Locator = XmlDocument.SelectSingleNode("/GIDS/BookingFareData/BookingData/GeneralInformation/PNRRecordLocator").InnerText;
                 bookingFile.FileData.FileReference = bookingFile.FileData.GDS + bookingFile.FileData.Locator;
                 bookingFile.FileData.AgencyOfficeId = bookingFile.FileData.GDS + "-" + XmlDocument.SelectSingleNode("/GIDS/BookingFareData/BookingData/GeneralInformation/" + (ApplicationConfiguration.GDSConfig as TravelportSettings).PCCElementName).InnerText;
                 bookingFile.FileData.Version = XmlDocument.SelectSingleNode("/GIDS/BookingFareData/BookingData/GeneralInformation/TPFDateTimeStamp").InnerText;
-                bookingFile.FileData.Attrs.CreateDate = cf.ParseFormattedDate(XmlDocument.SelectSingleNode("/GIDS/BookingFareData/BookingData/GeneralInformation/PNRCreationDate").InnerText.ToString(CultureInfo.InvariantCulture), "yyyyMMdd");
+                bookingFile.FileData.Attrs.CreateDate = cf.ParseFormattedDate(XmlDocument.SelectSingleNode("/GIDS/BookingFareData/BookingData/GeneralInformation/PNRCreationDate").InnerText, "yyyyMMdd");
 
-                bookingFile.FileData.Attrs.ChangeDate = cf.ParseFormattedDate(XmlDocument.SelectSingleNode("/GIDS/BookingFareData/BookingData/GeneralInformation/TPFDateTimeStamp").InnerText.ToString(CultureInfo.InvariantCulture), "yyyyMMddHHmmss");
+                bookingFile.FileData.Attrs.ChangeDate = cf.ParseFormattedDate(XmlDocument.SelectSingleNode("/GIDS/BookingFareData/BookingData/GeneralInformation/TPFDateTimeStamp").InnerText, "yyyyMMddHHmmss");
 
                 bookingFile.FileData.Attrs.FileDate = fileInfo.CreationTime;
 

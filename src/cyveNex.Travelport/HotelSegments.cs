@@ -92,7 +92,7 @@ namespace cyveNex.Travelport
                     }
                     catch (Exception gde)
                     {
-                        transation.ParseWarnings.Add("Error processing GDS Hotel: " + gde.Message + Environment.NewLine + xmlNode.OuterXml.ToString());
+                        transation.ParseWarnings.Add("Error processing GDS Hotel: " + gde.Message + Environment.NewLine + xmlNode.OuterXml);
                     }
                 }
             }
@@ -143,7 +143,7 @@ namespace cyveNex.Travelport
                                 pHotel.ConfirmationNbr = match.Groups["confirm_nbr"].Value;
                             }
                         }
-                        catch (Exception) { transaction.ParseWarnings.Add("Error parsing HTL Section Regex:" + Environment.NewLine + Environment.NewLine + xmlNode.OuterXml.ToString()); }
+                        catch (Exception) { transaction.ParseWarnings.Add("Error parsing HTL Section Regex:" + Environment.NewLine + Environment.NewLine + xmlNode.OuterXml); }
                         pHotel.NbrRooms = Convert.ToInt32(xmlNode["NumberInParty"].InnerText, CultureInfo.InvariantCulture);
 
                         bf.Segments.Add(seg);
