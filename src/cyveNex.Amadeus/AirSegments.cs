@@ -27,8 +27,7 @@ namespace cyveNex.Amadeus
                 AirSegment segmentData = new AirSegment();
                 Entities.Segment segment = new Entities.Segment {SegmentData = segmentData, SegmentType = "AIR"};
                 // The U Section is a fixed length record, but we load it into an Array for convenience
-                string[] wArr;
-                wArr = Line.Split(';');
+                string[] wArr = Line.Split(';');
 
                 segment.SegmentId = Convert.ToInt32(wArr[0].Substring(2, 3), CultureInfo.InvariantCulture);
                 segment.SegmentNbr = Convert.ToInt32(wArr[1].Substring(0, 3),

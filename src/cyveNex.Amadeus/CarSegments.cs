@@ -34,11 +34,8 @@ namespace cyveNex.Amadeus
                     s.Status = match.Groups["status"].Value;
                     segmentData.NbrCars = Convert.ToInt32(match.Groups["nbr_cars"].Value, CultureInfo.InvariantCulture);
 
-                    string dateParser;
-                    dateParser = match.Groups["pickup_date"].Value;
-                    s.StartDateTimeLocal = r.ParseFileDate(importer.BookingFile.FileData.Attrs.CreateDate, dateParser);
-                    dateParser = match.Groups["dropoff_date"].Value;
-                    s.EndDateTimeLocal = r.ParseFileDate(importer.BookingFile.FileData.Attrs.CreateDate, dateParser);
+                    s.StartDateTimeLocal = r.ParseFileDate(importer.BookingFile.FileData.Attrs.CreateDate, match.Groups["pickup_date"].Value);
+                    s.EndDateTimeLocal = r.ParseFileDate(importer.BookingFile.FileData.Attrs.CreateDate, match.Groups["dropoff_date"].Value);
 
                     s.StartLocation = new Location {LocationCode = match.Groups["city_code"].Value};
                     segmentData.CarCode = match.Groups["car_code"].Value;
@@ -98,11 +95,8 @@ namespace cyveNex.Amadeus
                     s.Status = match.Groups["status"].Value;
                     segmentData.NbrCars = Convert.ToInt32(match.Groups["nbr_cars"].Value, CultureInfo.InvariantCulture);
 
-                    string dateParser;
-                    dateParser = match.Groups["pickup_date"].Value;
-                    s.StartDateTimeLocal = r.ParseFileDate(importer.BookingFile.FileData.Attrs.CreateDate, dateParser);
-                    dateParser = match.Groups["dropoff_date"].Value;
-                    s.EndDateTimeLocal = r.ParseFileDate(importer.BookingFile.FileData.Attrs.CreateDate, dateParser);
+                    s.StartDateTimeLocal = r.ParseFileDate(importer.BookingFile.FileData.Attrs.CreateDate, match.Groups["pickup_date"].Value);
+                    s.EndDateTimeLocal = r.ParseFileDate(importer.BookingFile.FileData.Attrs.CreateDate, match.Groups["dropoff_date"].Value);
 
                     s.StartLocation = new Location {LocationCode = match.Groups["city_code"].Value};
                     segmentData.CarCode = match.Groups["car_code"].Value;

@@ -175,16 +175,13 @@ namespace cyveNex.Amadeus
 					hotelSegment.NbrRooms = Convert.ToInt32(m.Groups["nbr_rooms"].Value,
 						CultureInfo.InvariantCulture);
 
-					string tempDate = null;
-					tempDate = m.Groups["check_in"].Value;
 					segment.StartDateTimeLocal =
 						readerFunctions.ParseFileDate(
-							importer.BookingFile.FileData.Attrs.CreateDate, tempDate);
+							importer.BookingFile.FileData.Attrs.CreateDate, m.Groups["check_in"].Value);
 
-					tempDate = m.Groups["check_out"].Value;
 					segment.EndDateTimeLocal =
 						readerFunctions.ParseFileDate(
-							importer.BookingFile.FileData.Attrs.CreateDate, tempDate);
+							importer.BookingFile.FileData.Attrs.CreateDate, m.Groups["check_out"].Value);
 
 					segment.StartLocation = new Entities.Location { LocationCode = m.Groups["city_code"].Value };
 					hotelSegment.HotelName = m.Groups["hotel_name"].Value;
@@ -244,16 +241,13 @@ namespace cyveNex.Amadeus
 					hotelSegment.NbrRooms = Convert.ToInt32(m.Groups["nbr_rooms"].Value,
 						CultureInfo.InvariantCulture);
 
-					string tempDate = null;
-					tempDate = m.Groups["check_in"].Value;
 					segment.StartDateTimeLocal =
 						readerFunctions.ParseFileDate(
-							importer.BookingFile.FileData.Attrs.CreateDate, tempDate);
+							importer.BookingFile.FileData.Attrs.CreateDate, m.Groups["check_in"].Value);
 
-					tempDate = m.Groups["check_out"].Value;
 					segment.EndDateTimeLocal =
 						readerFunctions.ParseFileDate(
-							importer.BookingFile.FileData.Attrs.CreateDate, tempDate);
+							importer.BookingFile.FileData.Attrs.CreateDate, m.Groups["check_out"].Value);
 
 					segment.StartLocation = new Entities.Location { LocationCode = m.Groups["city_code"].Value };
 					hotelSegment.HotelName = m.Groups["hotel_name"].Value;

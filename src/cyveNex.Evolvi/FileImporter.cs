@@ -125,8 +125,6 @@ namespace cyveNex.Evolvi
 
                 bf.FileData.FileReference = bf.FileData.GDS + bf.FileData.Locator;
 
-                bf.FileData.FileReference = bf.FileData.GDS + bf.FileData.Locator;
-
 
                 //2. Pax Data
                 ProcessPaxSection(bf, immDetailNode);

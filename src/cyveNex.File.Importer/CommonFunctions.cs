@@ -34,8 +34,7 @@ namespace cyveNex {
             try {
                 var format = "yyMMdd";
                 var enUk = new CultureInfo("en-GB", true);
-                var date = DateTime.ParseExact(FileData, format, enUk);
-                return date;
+                return DateTime.ParseExact(FileData, format, enUk);
             } catch (Exception) {
                 throw;
             }

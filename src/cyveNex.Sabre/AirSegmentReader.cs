@@ -85,11 +85,9 @@ namespace cyveNex.Sabre
                     var segment = new Segment() { SegmentData = segData, SegmentType = "AIR" };
                     var rf = new ReaderFunctions();
 
-                    String time = "";
-
                     segment.SegmentNbr = Convert.ToInt32(m.Groups["seg_nbr"].Value.Trim(), CultureInfo.InvariantCulture);
 
-                    time = m.Groups["start_hour"].Value.Trim() + m.Groups["start_min"].Value.Trim();
+                    var time = m.Groups["start_hour"].Value.Trim() + m.Groups["start_min"].Value.Trim();
                     segment.StartDateTimeLocal = rf.ParseDateTime(m.Groups["start_date"].Value.Trim(), time, bf.FileData.Attrs.FileDate);
 
                     segment.StartLocation = new Location() { LocationCode = m.Groups["start_code"].Value.Trim() };

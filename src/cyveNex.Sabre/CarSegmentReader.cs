@@ -35,9 +35,7 @@ namespace cyveNex.Sabre
                         segment.Status = m.Groups["status"].Value;
                         segData.NbrCars = Convert.ToInt32(m.Groups["nbr_cars"].Value, CultureInfo.InvariantCulture);
 
-                        string date_value = null;
-                        date_value = m.Groups["start_date"].Value;
-                        segment.StartDateTimeLocal = rf.ParseFileDate(bf.FileData.Attrs.FileDate, date_value);
+                        segment.StartDateTimeLocal = rf.ParseFileDate(bf.FileData.Attrs.FileDate, m.Groups["start_date"].Value);
 
                         if (m.Groups["start_time"].Success)
                         {
@@ -47,8 +45,7 @@ namespace cyveNex.Sabre
                                 Convert.ToInt32(pu_time.Substring(2, 2)), 0);
                         }
 
-                        date_value = m.Groups["end_date"].Value;
-                        segment.EndDateTimeLocal = rf.ParseFileDate(segment.StartDateTimeLocal, date_value);
+                        segment.EndDateTimeLocal = rf.ParseFileDate(segment.StartDateTimeLocal, m.Groups["end_date"].Value);
 
                         if (m.Groups["end_time"].Success)
                         {

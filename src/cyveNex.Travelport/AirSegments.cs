@@ -27,21 +27,16 @@ namespace cyveNex.Travelport
                     AirSegment air = new AirSegment();
                     Segment seg = new Segment { SegmentData = air, SegmentType = "AIR" };
 
-                    string YYYYMMDD = null;
-                    string HHmm = null;
-                    DateTime depRTime = new DateTime();
-
                     seg.SegmentNbr = Convert.ToInt32(xmlNode["SegmentNbr"].InnerText, CultureInfo.InvariantCulture);
                     seg.SegmentId = seg.SegmentNbr;
                     seg.Supplier = new Supplier { SupplierCode = xmlNode["AirlineCode"].InnerText };
                     seg.StartLocation = new Entities.Location { LocationCode = xmlNode["BoardPoint"].InnerText };
 
-                    YYYYMMDD = xmlNode["Date"].InnerText;
-                    HHmm = xmlNode["DepartureTime"].InnerText;
+                    var YYYYMMDD = xmlNode["Date"].InnerText;
+                    var HHmm = xmlNode["DepartureTime"].InnerText;
                     seg.StartDateTimeLocal = new DateTime(Convert.ToInt32(YYYYMMDD.Substring(0, 4), CultureInfo.InvariantCulture), Convert.ToInt32(YYYYMMDD.Substring(4, 2), CultureInfo.InvariantCulture), Convert.ToInt32(YYYYMMDD.Substring(6, 2), CultureInfo.InvariantCulture), Convert.ToInt32(HHmm.Substring(0, 2), CultureInfo.InvariantCulture), Convert.ToInt32(HHmm.Substring(2, 2), CultureInfo.InvariantCulture), 0);
-                    HHmm = xmlNode["DepartureTime"].InnerText;
                     int dayOffset = Convert.ToInt32(xmlNode["ChangeOfDay"].InnerText, CultureInfo.InvariantCulture);
-                    depRTime = seg.StartDateTimeLocal.AddDays(dayOffset);
+                    var depRTime = seg.StartDateTimeLocal.AddDays(dayOffset);
 
                     HHmm = xmlNode["ArrivalTime"].InnerText;
                     seg.EndDateTimeLocal = new DateTime(depRTime.Year, depRTime.Month, depRTime.Day, Convert.ToInt32(HHmm.Substring(0, 2), CultureInfo.InvariantCulture), Convert.ToInt32(HHmm.Substring(2, 2), CultureInfo.InvariantCulture), 0);
@@ -80,8 +75,6 @@ namespace cyveNex.Travelport
                 {
                     var regex = new Regex(ApplicationConfiguration.Options.AirlineOverrideRegex);
 
-                    Match match = null;
-
                     foreach (XmlNode node in FileImporter.DIXmlNodes)
                     {
                         int keyword = Convert.ToInt32(node["Keyword"].InnerText, CultureInfo.InvariantCulture);
@@ -89,7 +82,7 @@ namespace cyveNex.Travelport
 
                         if (keyword == 3010)
                         {
-                            match = regex.Match(text);
+                            var match = regex.Match(text);
 
                             if (match.Success)
                             {

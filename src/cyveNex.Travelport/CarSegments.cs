@@ -25,10 +25,9 @@ namespace cyveNex.Travelport
                         CarSegment carSegment = new CarSegment();
                         Segment seg = new Segment { SegmentData = carSegment, SegmentType = "CAR" };
 
-                        string ymd = null;
                         seg.SegmentNbr = Convert.ToInt32(xmlNode["SegmentNbr"].InnerText, CultureInfo.InvariantCulture);
                         seg.Status = xmlNode["StatusCode"].InnerText;
-                        ymd = xmlNode["PickUpDate"].InnerText;
+                        var ymd = xmlNode["PickUpDate"].InnerText;
                         seg.StartDateTimeLocal = new DateTime(Convert.ToInt32(ymd.Substring(0, 4), CultureInfo.InvariantCulture), Convert.ToInt32(ymd.Substring(4, 2), CultureInfo.InvariantCulture), Convert.ToInt32(ymd.Substring(6, 2), CultureInfo.InvariantCulture));
                         ymd = xmlNode["ReturnDate"].InnerText;
                         seg.EndDateTimeLocal = new DateTime(Convert.ToInt32(ymd.Substring(0, 4), CultureInfo.InvariantCulture), Convert.ToInt32(ymd.Substring(4, 2), CultureInfo.InvariantCulture), Convert.ToInt32(ymd.Substring(6, 2), CultureInfo.InvariantCulture));

@@ -211,13 +211,10 @@ namespace cyveNex.Travelport
                 {
                     try
                     {
-                        int keyWord = 0;
-                        string freeText = null;
-                        keyWord = Convert.ToInt32(node["Keyword"].InnerText, CultureInfo.InvariantCulture);
+                        var keyWord = Convert.ToInt32(node["Keyword"].InnerText, CultureInfo.InvariantCulture);
 
-                        freeText = node["FreeText"].InnerText;
+                        var freeText = node["FreeText"].InnerText;
 
-                        Match match = null;
                         switch (keyWord)
                         {
                             case 3009:
@@ -238,7 +235,7 @@ namespace cyveNex.Travelport
 
                             case 3000:
                             case 3010:
-                                match = regexClientCode1.Match(freeText);
+                                var match = regexClientCode1.Match(freeText);
                                 if (match.Success)
                                 {
                                     bf.FileData.ClientCode = match.Groups["client_code"].Value;
@@ -279,12 +276,8 @@ namespace cyveNex.Travelport
                 {
                     try
                     {
-                        string freeText = null;
-                        freeText = node.InnerText;
-
                         Regex regexClientCode0 = new Regex((ApplicationConfiguration.GDSConfig as TravelportSettings).ClientCodeRegex);
-                        Match match = null;
-                        match = regexClientCode0.Match(freeText);
+                        Match match = regexClientCode0.Match(node.InnerText);
                         if (match.Success)
                         {
                             bf.FileData.ClientCode = match.Groups["client_code"].Value;

@@ -4,9 +4,7 @@ namespace cyveNex.Travelport
     {
         public string FormatEmail(string field)
         {
-            string email;
-
-            email = field.Replace("@", ".");
+            var email = field.Replace("@", ".");
             email = email.Replace("//", "@");
 
             return email;

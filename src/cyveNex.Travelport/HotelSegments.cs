@@ -60,11 +60,9 @@ namespace cyveNex.Travelport
                         HotelSegment gds = new HotelSegment();
                         Segment seg = new Segment { SegmentData = gds, SegmentType = "HTL" };
 
-                        string ymd = null;
-
                         seg.SegmentNbr = Convert.ToInt32(xmlNode["SegmentNbr"].InnerText, CultureInfo.InvariantCulture);
                         seg.Status = xmlNode["StatusCode"].InnerText;
-                        ymd = xmlNode["ArrivalDate"].InnerText;
+                        var ymd = xmlNode["ArrivalDate"].InnerText;
                         DateTime arriveTime = new DateTime(Convert.ToInt32(ymd.Substring(0, 4), CultureInfo.InvariantCulture), Convert.ToInt32(ymd.Substring(4, 2), CultureInfo.InvariantCulture), Convert.ToInt32(ymd.Substring(6, 2), CultureInfo.InvariantCulture));
                         seg.StartDateTimeLocal = new DateTime(arriveTime.Year, arriveTime.Month, arriveTime.Day, 15, 0, 0);
 
@@ -115,11 +113,9 @@ namespace cyveNex.Travelport
                         HotelSegment pHotel = new HotelSegment();
                         Segment seg = new Segment { SegmentData = pHotel, SegmentType = "HTL" };
 
-                        string ymd = null;
-
                         seg.SegmentNbr = Convert.ToInt32(xmlNode["SegmentNbr"].InnerText, CultureInfo.InvariantCulture);
                         seg.Status = xmlNode["StatusCode"].InnerText;
-                        ymd = xmlNode["Date"].InnerText;
+                        var ymd = xmlNode["Date"].InnerText;
                         seg.StartDateTimeLocal = new DateTime(Convert.ToInt32(ymd.Substring(0, 4), CultureInfo.InvariantCulture), Convert.ToInt32(ymd.Substring(4, 2), CultureInfo.InvariantCulture), Convert.ToInt32(ymd.Substring(6, 2), CultureInfo.InvariantCulture));
                         ymd = xmlNode["OutDate"].InnerText;
                         seg.EndDateTimeLocal = new DateTime(Convert.ToInt32(ymd.Substring(0, 4), CultureInfo.InvariantCulture), Convert.ToInt32(ymd.Substring(4, 2), CultureInfo.InvariantCulture), Convert.ToInt32(ymd.Substring(6, 2), CultureInfo.InvariantCulture));
