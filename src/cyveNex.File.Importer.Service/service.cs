@@ -272,7 +272,7 @@ namespace cyveNex.File.Importer
             if (ApplicationConfiguration.Options.TraceMode)
             {
                 Logger.Info("Creating trace listener...");
-                TraceListener traceLogger = new ServiceTraceListner();
+                TraceListener traceLogger = new ServiceTraceListener();
 
                 Logger.Info("Trace listner created!");
                 traceLogger.TraceOutputOptions |= TraceOptions.DateTime;

@@ -34,8 +34,8 @@ namespace cyveNex {
                     default:
                         break;
                 }
-                var testExe = Assembly.Load(libName);
-                Instance = testExe?.CreateInstance(libName + ".FileImporter") as IFileImporter;
+                var assembly = Assembly.Load(libName);
+                Instance = assembly?.CreateInstance(libName + ".FileImporter") as IFileImporter;
             } catch (Exception) {
                 throw;
             }

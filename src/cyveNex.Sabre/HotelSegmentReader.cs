@@ -33,13 +33,13 @@ namespace cyveNex.Sabre
         {
             try
             {
-                foreach (var c_lmask in (ApplicationConfiguration.GDSConfig as Settings.SabreSettings).HHLMask)
+                foreach (var hhl_mask in (ApplicationConfiguration.GDSConfig as Settings.SabreSettings).HHLMask)
                 {
-                    Match m = Regex.Match(line, c_lmask);
+                    Match m = Regex.Match(line, hhl_mask);
 
                     if (!m.Success)
                     {
-                        if (c_lmask == (ApplicationConfiguration.GDSConfig as Settings.SabreSettings).HHLMask.Last())
+                        if (hhl_mask == (ApplicationConfiguration.GDSConfig as Settings.SabreSettings).HHLMask.Last())
                         {
                             throw new Exception("No result on REGEX: ");
                         }
@@ -69,9 +69,9 @@ namespace cyveNex.Sabre
 
                         if (m.Groups["address"] != null)
                         {
-                            foreach (Capture ph in m.Groups["address"].Captures)
+                            foreach (Capture address in m.Groups["address"].Captures)
                             {
-                                segData.Address.Add(ph.Value);
+                                segData.Address.Add(address.Value);
                             }
                         }
                         bf.Segments.Add(segment);
@@ -125,9 +125,9 @@ namespace cyveNex.Sabre
                         if (m.Groups["address"] != null)
                         {
 
-                            foreach (Capture ph in m.Groups["address"].Captures)
+                            foreach (Capture address in m.Groups["address"].Captures)
                             {
-                                segData.Address.Add(ph.Value);
+                                segData.Address.Add(address.Value);
                             }
                         }
                         bf.Segments.Add(segment);

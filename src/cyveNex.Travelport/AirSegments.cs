@@ -36,10 +36,10 @@ namespace cyveNex.Travelport
                     var HHmm = xmlNode["DepartureTime"].InnerText;
                     seg.StartDateTimeLocal = new DateTime(Convert.ToInt32(YYYYMMDD.Substring(0, 4), CultureInfo.InvariantCulture), Convert.ToInt32(YYYYMMDD.Substring(4, 2), CultureInfo.InvariantCulture), Convert.ToInt32(YYYYMMDD.Substring(6, 2), CultureInfo.InvariantCulture), Convert.ToInt32(HHmm.Substring(0, 2), CultureInfo.InvariantCulture), Convert.ToInt32(HHmm.Substring(2, 2), CultureInfo.InvariantCulture), 0);
                     int dayOffset = Convert.ToInt32(xmlNode["ChangeOfDay"].InnerText, CultureInfo.InvariantCulture);
-                    var depRTime = seg.StartDateTimeLocal.AddDays(dayOffset);
+                    var arrivalDate = seg.StartDateTimeLocal.AddDays(dayOffset);
 
                     HHmm = xmlNode["ArrivalTime"].InnerText;
-                    seg.EndDateTimeLocal = new DateTime(depRTime.Year, depRTime.Month, depRTime.Day, Convert.ToInt32(HHmm.Substring(0, 2), CultureInfo.InvariantCulture), Convert.ToInt32(HHmm.Substring(2, 2), CultureInfo.InvariantCulture), 0);
+                    seg.EndDateTimeLocal = new DateTime(arrivalDate.Year, arrivalDate.Month, arrivalDate.Day, Convert.ToInt32(HHmm.Substring(0, 2), CultureInfo.InvariantCulture), Convert.ToInt32(HHmm.Substring(2, 2), CultureInfo.InvariantCulture), 0);
                     seg.EndLocation = new Entities.Location { LocationCode = xmlNode["OffPoint"].InnerText };
                     air.ClassOfService = xmlNode["BookingCode"].InnerText;
                     air.FlightNbr = xmlNode["FlightNbr"].InnerText;

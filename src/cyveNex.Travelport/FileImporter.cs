@@ -205,7 +205,7 @@ namespace cyveNex.Travelport
             try
             {
 
-                Regex regexClientCode1 = new Regex(string.IsNullOrEmpty((ApplicationConfiguration.GDSConfig as TravelportSettings).ClientCodeMask) ? "CLIENTCODE/(?<client_code>[^//]*)" : (ApplicationConfiguration.GDSConfig as TravelportSettings).ClientCodeMask);
+                Regex clientCodeRegex = new Regex(string.IsNullOrEmpty((ApplicationConfiguration.GDSConfig as TravelportSettings).ClientCodeMask) ? "CLIENTCODE/(?<client_code>[^//]*)" : (ApplicationConfiguration.GDSConfig as TravelportSettings).ClientCodeMask);
 
                 foreach (XmlNode node in DIXmlNodes)
                 {
@@ -235,7 +235,7 @@ namespace cyveNex.Travelport
 
                             case 3000:
                             case 3010:
-                                var match = regexClientCode1.Match(freeText);
+                                var match = clientCodeRegex.Match(freeText);
                                 if (match.Success)
                                 {
                                     bf.FileData.ClientCode = match.Groups["client_code"].Value;
@@ -276,8 +276,8 @@ namespace cyveNex.Travelport
                 {
                     try
                     {
-                        Regex regexClientCode0 = new Regex((ApplicationConfiguration.GDSConfig as TravelportSettings).ClientCodeRegex);
-                        Match match = regexClientCode0.Match(node.InnerText);
+                        Regex clientCodeRegex = new Regex((ApplicationConfiguration.GDSConfig as TravelportSettings).ClientCodeRegex);
+                        Match match = clientCodeRegex.Match(node.InnerText);
                         if (match.Success)
                         {
                             bf.FileData.ClientCode = match.Groups["client_code"].Value;

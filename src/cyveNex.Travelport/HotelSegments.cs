@@ -49,7 +49,7 @@ namespace cyveNex.Travelport
             }
         }
 
-		void ProcessHotelBookings(Transaction transation, BookingFile bf)
+		void ProcessHotelBookings(Transaction transaction, BookingFile bf)
         {
             try
             {
@@ -57,8 +57,8 @@ namespace cyveNex.Travelport
                 {
                     try
                     {
-                        HotelSegment gds = new HotelSegment();
-                        Segment seg = new Segment { SegmentData = gds, SegmentType = "HTL" };
+                        HotelSegment hotel = new HotelSegment();
+                        Segment seg = new Segment { SegmentData = hotel, SegmentType = "HTL" };
 
                         seg.SegmentNbr = Convert.ToInt32(xmlNode["SegmentNbr"].InnerText, CultureInfo.InvariantCulture);
                         seg.Status = xmlNode["StatusCode"].InnerText;
@@ -74,23 +74,23 @@ namespace cyveNex.Travelport
 
                         seg.StartLocation = new Entities.Location { LocationCode = xmlNode["CityCode"].InnerText };
                         seg.Supplier = new Supplier { SupplierCode = xmlNode["ChainCode"].InnerText };
-                        gds.HotelName = xmlNode["HotelPropertyName"].InnerText;
+                        hotel.HotelName = xmlNode["HotelPropertyName"].InnerText;
 
                         try
                         {
-                            gds.Address.AddRange(xmlNode["HotelAddress"].InnerText.Split('@'));
+                            hotel.Address.AddRange(xmlNode["HotelAddress"].InnerText.Split('@'));
                         }
                         catch (Exception)
                         {
                         }
 
-                        gds.NbrRooms = Convert.ToInt32(xmlNode["NumberOfRooms"].InnerText, CultureInfo.InvariantCulture);
+                        hotel.NbrRooms = Convert.ToInt32(xmlNode["NumberOfRooms"].InnerText, CultureInfo.InvariantCulture);
 
                         bf.Segments.Add(seg);
                     }
                     catch (Exception gde)
                     {
-                        transation.ParseWarnings.Add("Error processing GDS Hotel: " + gde.Message + Environment.NewLine + xmlNode.OuterXml);
+                        transaction.ParseWarnings.Add("Error processing GDS Hotel: " + gde.Message + Environment.NewLine + xmlNode.OuterXml);
                     }
                 }
             }

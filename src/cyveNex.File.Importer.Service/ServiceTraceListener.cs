@@ -2,7 +2,7 @@ using System.Diagnostics;
 
 namespace cyveNex.File.Importer
 {
-    internal class ServiceTraceListner : TraceListener
+    internal class ServiceTraceListener : TraceListener
     {
         public override void Write(string message)
         {
