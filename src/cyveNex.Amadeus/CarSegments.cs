@@ -43,7 +43,7 @@ namespace cyveNex.Amadeus
                     try
                     {
                         segmentData.ConfirmNbr = match.Groups["confirm_nbr"].Value;
-                    }catch(ArgumentOutOfRangeException ex)
+                    }catch(ArgumentOutOfRangeException)
                     {
                         segmentData.ConfirmNbr = string.Empty;
                     }
@@ -57,7 +57,7 @@ namespace cyveNex.Amadeus
                 {
                     s.PaxRef = match.Groups["pax_nbr"].Value.TrimStart(new char[] { '0' });
                 }
-                catch (Exception ex)
+                catch (Exception)
                 {
                     // optional PaxRef. So don't complain if this does not exist.
                 }

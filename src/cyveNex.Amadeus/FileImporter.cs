@@ -446,10 +446,10 @@ namespace cyveNex.Amadeus
 			if (!string.IsNullOrEmpty(ApplicationConfiguration.Options.AirlineOverrideRegex))
 			{
 				var airlineRegex = new Regex(ApplicationConfiguration.Options.AirlineOverrideRegex);
-				clientCodeMatch = airlineRegex.Match(lineData);
-				if (clientCodeMatch.Success && clientCodeMatch.Success)
+				var airlineMatch = airlineRegex.Match(lineData);
+				if (airlineMatch.Success)
 				{
-					var airlineCode = clientCodeMatch.Groups["airline_code"].Value;
+					var airlineCode = airlineMatch.Groups["airline_code"].Value;
 					foreach (var segment in BookingFile.Segments.Where(x => x.SegmentData.GetType() == typeof(AirSegment) && (x.Supplier.SupplierCode == "ZZ" || x.Supplier.SupplierCode == "YY")))
 					{
 						if (!string.IsNullOrEmpty(ApplicationConfiguration.Options.AirlineOverrideLookupFile))

@@ -115,7 +115,7 @@ namespace cyveNex.File.Importer
 
         public void ServiceTimerTick(object Status)
         {
-            Timer.Change(-1, -1);
+            Timer.Change(Timeout.Infinite, Timeout.Infinite);
             try
             {
                 ServiceProcess();
@@ -132,7 +132,7 @@ namespace cyveNex.File.Importer
 
         public void SenderTimerTick(object Status)
         {
-            SenderTimer.Change(-1, -1);
+            SenderTimer.Change(Timeout.Infinite, Timeout.Infinite);
             try
             {
                 SendFiles();

@@ -55,7 +55,7 @@ namespace cyveNex.Trainline
             }
             catch (Exception ex)
             {
-                throw new Exception("File Data Error!!\r\n" + ex.Message); ;
+                throw new Exception("File Data Error!!\r\n" + ex.Message);
             }
             foreach (XmlNode ticketNode in ticketNodes)
             {

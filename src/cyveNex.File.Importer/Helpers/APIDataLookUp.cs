@@ -37,8 +37,8 @@ namespace cyveNex.Helpers {
                 Trace.Write(e.Message);
             }
             //Added to eliminate blank in the output
-            location.Lat = double.IsNaN(location.Lat) ? location.Lat = 0 : location.Lat;
-            location.Long = double.IsNaN(location.Long) ? location.Long = 0 : location.Long;
+            location.Lat = double.IsNaN(location.Lat) ? 0 : location.Lat;
+            location.Long = double.IsNaN(location.Long) ? 0 : location.Long;
             location.TimeZone = string.IsNullOrEmpty(location.TimeZone) ? "UTC" : location.TimeZone;
             location.LocationName = string.IsNullOrEmpty(location.LocationName) ? location.LocationCode : location.LocationName;
             location.City = string.IsNullOrEmpty(location.City) ? location.LocationName : location.City;
