@@ -20,7 +20,7 @@ namespace ImporterTests
         {
             public void Start() => OnStart(new string[0]);
 
-            public void Stop() => OnStop();
+            public new void Stop() => OnStop();
         }
 
         private static TestService StartIn(string dir)
