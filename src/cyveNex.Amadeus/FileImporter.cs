@@ -39,7 +39,7 @@ namespace cyveNex.Amadeus
 			FileData.Clear();
 			RMs.Clear();
 			AirOpt = null;
-			FileData.AddRange(File.ReadAllLines(fileInfo.FullName).ToList());
+			FileData.AddRange(File.ReadAllLines(fileInfo.FullName));
 
 			ParseHeader(transaction);
 
@@ -160,7 +160,7 @@ namespace cyveNex.Amadeus
 
 				try
 				{
-					if (FileData[0].Split(';').ToList().Count > 1 && (FileData[0].Split(';').ToList()[1].Equals("IM", StringComparison.InvariantCulture) || FileData[0].Split(';').ToList()[1].Equals("O", StringComparison.InvariantCulture)))
+					if (FileData[0].Split(';').Length > 1 && (FileData[0].Split(';')[1].Equals("IM", StringComparison.InvariantCulture) || FileData[0].Split(';')[1].Equals("O", StringComparison.InvariantCulture)))
 					{
 						transaction.FileType = FileType.Itinerary;
 					}
@@ -170,9 +170,9 @@ namespace cyveNex.Amadeus
 						BookingFile.AirTicketHistory = true;
 					}
 
-					if (FileData[0].Split(';').ToList().Count > 1)
+					if (FileData[0].Split(';').Length > 1)
 					{
-						AirOpt = FileData[0].Split(';').ToList()[1].Trim();
+						AirOpt = FileData[0].Split(';')[1].Trim();
 					}
 
 					BookingFile.FileData.Version = FileData[1].Substring(6, 8);

@@ -40,7 +40,7 @@ namespace cyveNex.Sabre
                 Lines.Clear();
                 M9Lines.Clear();
                 Counter = 0;
-                Lines.AddRange(File.ReadAllLines(fileInfo.FullName).ToList());
+                Lines.AddRange(File.ReadAllLines(fileInfo.FullName));
 
                 var bf = ParseHeader(fileInfo);
                 if (bf == null) return transaction;
